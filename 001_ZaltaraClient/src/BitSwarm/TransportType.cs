@@ -1,0 +1,13 @@
+namespace Zaltara.Client.BitSwarm
+{
+    /// <summary>
+    /// Network Transfer model
+    /// </summary>
+    public enum TransportType
+    {
+        TCP,
+        UDP,
+        UDP_RELIABLE,
+        UDP_UNRELIABLE
+    }
+}

@@ -1,0 +1,34 @@
+namespace Zaltara.Client.BitSwarm.IO.Protocol
+{
+	/// <summary>
+	/// The header, body and transport of one outgoing request.
+	/// </summary>
+	internal class RequestPacket
+	{
+		private readonly PacketHeader header;
+		private readonly byte[] body;
+		private readonly TransportType txType;
+
+		public RequestPacket(PacketHeader header, byte[] body, TransportType txType)
+		{
+			this.header = header;
+			this.body = body;
+			this.txType = txType;
+		}
+
+		public PacketHeader Header
+		{
+			get { return header; }
+		}
+
+		public byte[] Body
+		{
+			get { return body; }
+		}
+
+		public TransportType TxType
+		{
+			get { return txType; }
+		}
+	}
+}

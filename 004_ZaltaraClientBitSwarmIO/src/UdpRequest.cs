@@ -1,0 +1,13 @@
+namespace Zaltara.Client.BitSwarm.IO
+{
+	/// <summary>
+	/// A request whose transport is fixed to UDP at construction.
+	/// </summary>
+	internal class UdpRequest: Request
+	{
+		public UdpRequest(byte id, short cid) :base((byte) id, cid)
+		{
+			Transport = TransportType.UDP;
+		}
+	}
+}
