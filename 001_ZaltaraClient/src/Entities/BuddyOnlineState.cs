@@ -1,5 +1,5 @@
 using Zaltara.Client.Entities.Variables;
-using Zaltara.Client.Protocol.Serialization;
+
 using Zaltara.Client.Requests;
 
 namespace Zaltara.Client.Entities

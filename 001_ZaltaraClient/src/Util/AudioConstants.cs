@@ -41,7 +41,10 @@ namespace Zaltara.Client.Util
         {
             NON_POSITIONAL = 0,
             POSITIONAL_2D = 1,
-            POSITIONAL_3D = 2
+            POSITIONAL_3D = 2,
+            AudioStreamPlayer = NON_POSITIONAL,
+            AudioStreamPlayer2D = POSITIONAL_2D,
+            AudioStreamPlayer3D = POSITIONAL_3D
         }
     }
 }

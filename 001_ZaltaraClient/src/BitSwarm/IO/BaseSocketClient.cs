@@ -27,7 +27,7 @@ namespace Zaltara.Client.BitSwarm.IO
 
         public virtual void Init(object parameters) { }
 
-        public virtual void Destroy(object parameters) { }
+        public virtual void Destroy(object parameters = null) { }
 
         public void AddEventListener(string eventType, EventListenerDelegate listener)
         {

@@ -12,12 +12,12 @@ namespace Zaltara.Client.BitSwarm.IO
         void Connect(string adr, int port, int timeValue);
         bool IsConnected { get; }
         void Disconnect();
-        void Disconnect(string reason, string errMessage);
+        void Disconnect(string reason, string errMessage = null);
         void Kill();
         void Write(byte[] data);
         void Write(byte[] data, TransportType txType);
         SocketState SocketState { get; }
         void Init(object parameters);
-        void Destroy(object parameters);
+        void Destroy(object parameters = null);
     }
 }

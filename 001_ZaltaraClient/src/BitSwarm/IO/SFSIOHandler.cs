@@ -53,8 +53,8 @@ namespace Zaltara.Client.BitSwarm.IO
                     break;
 
                 case TransportType.UDP:
-                case TransportType.UDP_HOLEPUNCH:
-                case TransportType.UDP_CONNECT_TO_UDP_SERVICE:
+                case TransportType.UDP_RELIABLE:
+                case TransportType.UDP_UNRELIABLE:
                     udpHandler.HandleRead(byteData, txType);
                     break;
                 default:

@@ -348,7 +348,7 @@ namespace Zaltara.Client.BitSwarm.IO
 		{
 			var tmpEvt = new SocketEvent(SocketEvent.DataReceived);
 			tmpEvt.Params.Add(EventParam.Data, data);
-			tmpEvt.Params.Add(EventParam.TxType, mode.FromRdpMode());
+			tmpEvt.Params.Add(EventParam.TxType, TransportTypeExt.FromRdpMode(mode));
 			
 			evtDispatcher.DispatchEvent(tmpEvt);
 		}

@@ -40,7 +40,7 @@ namespace Zaltara.Client.Controllers.System
 			ISFSObject iParams = sfso.GetSOLLAVOObject(InviteUsersRequest.KEY_PARAMS);
 
 			Invitation invite = new SOLLAVOInvitation(inviter, sollavo.MySelf, expiryTime, iParams);
-			invite.Id = invitationId;
+			((BaseInvitation)invite).Id = invitationId;
 
 			// Event dispatch
 			IDictionary<string, object> evtParams = new Dictionary<string, object>();

@@ -15,7 +15,7 @@ namespace Zaltara.Client.Controllers.System
 			// Pongs that arrive when no lag monitor is running are ignored.
 			if (sollavo.LagMonitor != null)
 			{
-				int lagValue = sollavo.LagMonitor.OnPingPong();
+				double lagValue = sollavo.LagMonitor.OnPingPong();
 
 				// Dispatch event
 				IDictionary<string, object> evtParams = new Dictionary<string, object>();

@@ -155,7 +155,7 @@ namespace Zaltara.Client.BitSwarm.IO.BBox
             }
         }
 
-        public void Disconnect(String reason, String errMessage)
+        public void Disconnect(String reason, String errMessage = null)
         {
             if (socketState == SocketState.Disconnected)
                 throw new InvalidOperationException("The BlueBox client is already disconnected");

@@ -1,0 +1,3 @@
+#!/bin/sh
+# Builds the null-device AudioEngine stand-in: libAudioEngine.so next to this script.
+cd "$(dirname "$0")" && gcc -shared -fPIC -O2 -pthread -Wall -Wextra -o libAudioEngine.so AudioEngine.c -lm

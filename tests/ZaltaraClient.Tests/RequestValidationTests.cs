@@ -1,0 +1,186 @@
+using System.Collections.Generic;
+using Xunit;
+using Zaltara.Client.BitSwarm;
+using Zaltara.Client.Entities;
+using Zaltara.Client.Entities.Data;
+using Zaltara.Client.Entities.Match;
+using Zaltara.Client.Entities.Variables;
+using Zaltara.Client.Exceptions;
+using Zaltara.Client.Requests;
+using Zaltara.Client.Requests.Buddylist;
+using Zaltara.Client.Requests.MMO;
+using Zaltara.Client.Util;
+
+namespace Zaltara.Client.Tests
+{
+    public class RequestValidationTests
+    {
+        /// <summary>
+        /// The problems Validate reports in its one exception; empty when it passes.
+        /// </summary>
+        private static ICollection<string> Errors(BaseRequest request, ElneRen sollavo)
+        {
+            try
+            {
+                request.Validate(sollavo);
+                return new List<string>();
+            }
+            catch (SOLLAVOValidationException e)
+            {
+                return e.Errors;
+            }
+        }
+
+        private static ISFSObject Sent(BaseRequest request, ElneRen sollavo)
+        {
+            request.Validate(sollavo);
+            request.Execute(sollavo);
+            return (ISFSObject)request.Request.Content;
+        }
+
+        [Fact]
+        public void RoomRequestsReportEveryProblemAtOnce()
+        {
+            var sollavo = new ElneRen();
+
+            Assert.Single(Errors(new JoinRoomRequest((Room)null), sollavo));
+            Assert.Single(Errors(new JoinRoomRequest(""), sollavo));
+            Assert.Empty(Errors(new JoinRoomRequest(0), sollavo));
+
+            var settings = new RoomSettings("") { MaxUsers = 0, MaxSpectators = -1 };
+            Assert.Equal(3, Errors(new CreateRoomRequest(settings), sollavo).Count);
+            Assert.Single(Errors(new CreateRoomRequest(null), sollavo));
+            Assert.Equal(3, Errors(new ChangeRoomCapacityRequest(null, 0, -1), sollavo).Count);
+            Assert.Equal(2, Errors(new ChangeRoomNameRequest(null, ""), sollavo).Count);
+
+            // Without a room argument the last joined room is the target.
+            var noVars = new List<RoomVariable>();
+            Assert.Equal(2, Errors(new SetRoomVariablesRequest(noVars), sollavo).Count);
+            Assert.Single(Errors(new LeaveRoomRequest(), sollavo));
+            sollavo.LastJoinedRoom = new SOLLAVORoom(1, "Lobby", "default");
+            Assert.Single(Errors(new SetRoomVariablesRequest(noVars), sollavo));
+            Assert.Empty(Errors(new LeaveRoomRequest(), sollavo));
+            Assert.Empty(Errors(new SpectatorToPlayerRequest(), sollavo));
+
+            // A position can only be set in an MMO room.
+            Assert.Single(Errors(new SetUserPositionRequest(new Vec3D(1, 2, 3)), sollavo));
+            Assert.Empty(Errors(new SetUserPositionRequest(new Vec3D(1, 2, 3), new MMORoom(2, "World", "default")), sollavo));
+
+            Assert.Single(Errors(new SetUserVariablesRequest(new List<UserVariable>()), sollavo));
+            Assert.Single(Errors(new SubscribeRoomGroupRequest(""), sollavo));
+            Assert.Single(Errors(new QuickJoinGameRequest(null, new List<string>()), sollavo));
+            Assert.Single(Errors(new FindRoomsRequest(null), sollavo));
+        }
+
+        [Fact]
+        public void MessagesNeedTheirRecipientAndText()
+        {
+            var sollavo = new ElneRen();
+
+            Assert.Single(Errors(new PrivateMessageRequest("hi", -1), sollavo));
+            Assert.Single(Errors(new PrivateMessageRequest("", 5), sollavo));
+            Assert.Single(Errors(new AdminMessageRequest("hi", new MessageRecipientMode(MessageRecipientMode.TO_USER, null)), sollavo));
+            Assert.Single(Errors(new ModeratorMessageRequest("hi", new MessageRecipientMode(MessageRecipientMode.TO_GROUP, "")), sollavo));
+            Assert.Single(Errors(new ModeratorMessageRequest("hi", new MessageRecipientMode(MessageRecipientMode.TO_ROOM, "not a room")), sollavo));
+            Assert.Empty(Errors(new AdminMessageRequest("hi", new MessageRecipientMode(MessageRecipientMode.TO_ZONE, null)), sollavo));
+
+            // A null buddy gives recipient -1, and the buddy list is not inited yet.
+            Assert.Equal(2, Errors(new BuddyMessageRequest("hi", null), sollavo).Count);
+
+            // Public and object messages go to the last joined room when none is given.
+            Assert.Single(Errors(new PublicMessageRequest("hi"), sollavo));
+            Assert.Equal(2, Errors(new ObjectMessageRequest(null), sollavo).Count);
+            Assert.Empty(Errors(new PublicMessageRequest("hi", null, new SOLLAVORoom(1, "Lobby", "default")), sollavo));
+        }
+
+        [Fact]
+        public void SessionRulesAreChecked()
+        {
+            var sollavo = new ElneRen();
+
+            Assert.Single(Errors(new LogoutRequest(), sollavo));
+            // No zone in the request nor in the config.
+            Assert.Single(Errors(new LoginRequest("bob"), sollavo));
+
+            sollavo.Config.Zone = "Z";
+            Assert.Empty(Errors(new LoginRequest("bob"), sollavo));
+            sollavo.MySelf = new SOLLAVOUser(1, "bob", true);
+            Assert.Single(Errors(new LoginRequest("bob"), sollavo));
+            Assert.Empty(Errors(new LogoutRequest(), sollavo));
+
+            // Buddy requests wait for the buddy list.
+            Assert.Equal(2, Errors(new AddBuddyRequest(""), sollavo).Count);
+            Assert.Single(Errors(new GoOnlineRequest(true), sollavo));
+            Assert.Equal(2, Errors(new SetBuddyVariablesRequest(new List<BuddyVariable>()), sollavo).Count);
+            sollavo.BaseBuddyManager.IsInited = true;
+            Assert.Empty(Errors(new BlockBuddyRequest("amy", true), sollavo));
+        }
+
+        [Fact]
+        public void ExecuteWritesTheKeysTheServerReads()
+        {
+            var sollavo = new ElneRen();
+            sollavo.Config.Zone = "Z";
+
+            ISFSObject login = Sent(new LoginRequest("bob", "secret"), sollavo);
+            Assert.Equal("Z", login.GetString(LoginRequest.KEY_ZONE_NAME));
+            Assert.Equal("bob", login.GetString(LoginRequest.KEY_USER_NAME));
+            Assert.Equal(PasswordUtil.SHA256Password("secret"), login.GetString(LoginRequest.KEY_PASSWORD));
+            Assert.Equal("", Sent(new LoginRequest("bob", "", "Other"), sollavo).GetString(LoginRequest.KEY_PASSWORD));
+
+            var settings = new RoomSettings("Game")
+            {
+                IsGame = true,
+                MaxUsers = 4,
+                Variables = new List<RoomVariable> { new SOLLAVORoomVariable("level", 3, VariableType.INT) }
+            };
+            ISFSObject create = Sent(new CreateRoomRequest(settings, true), sollavo);
+            Assert.Equal("Game", create.GetString(CreateRoomRequest.KEY_NAME));
+            Assert.True(create.GetBool(CreateRoomRequest.KEY_ISGAME));
+            Assert.Equal(4, create.GetInt(CreateRoomRequest.KEY_MAXUSERS));
+            Assert.True(create.GetBool(CreateRoomRequest.KEY_AUTOJOIN));
+            Assert.Equal("level", create.GetSOLLAVOArray(CreateRoomRequest.KEY_ROOMVARS).GetSOLLAVOArray(0).GetShortString(0));
+
+            ISFSObject join = Sent(new JoinRoomRequest("Lobby", "pw"), sollavo);
+            Assert.Equal("Lobby", join.GetString(JoinRoomRequest.KEY_ROOM_NAME));
+            Assert.False(join.ContainsKey(JoinRoomRequest.KEY_ROOM_ID));
+
+            var ext = new ExtensionAsyncRequest("move", null, null, TransportType.UDP);
+            ISFSObject extObj = Sent(ext, sollavo);
+            Assert.Equal(1, ext.Request.ControllerId);
+            Assert.Equal(TransportType.UDP, ext.Request.Transport);
+            Assert.Equal("move", extObj.GetString(ExtensionRequest.KEY_CMD));
+            Assert.NotNull(extObj.GetSOLLAVOObject(ExtensionRequest.KEY_PARAMS));
+
+            var room = new SOLLAVORoom(7, "Lobby", "default");
+            var admin = new AdminMessageRequest("hi", new MessageRecipientMode(MessageRecipientMode.TO_ROOM, room));
+            ISFSObject msg = Sent(admin, sollavo);
+            Assert.Equal(BaseRequest.GenericMessage, (int)admin.Request.Id);
+            Assert.Equal(MessageType.AdminMessage, (int)msg.GetByte(GenericMessageRequest.KEY_MESSAGE_TYPE));
+            Assert.Equal(MessageRecipientMode.TO_ROOM, msg.GetInt(GenericMessageRequest.KEY_RECIPIENT_MODE));
+            Assert.Equal(7, msg.GetInt(GenericMessageRequest.KEY_RECIPIENT));
+        }
+
+        [Fact]
+        public void MatchExpressionIsSentAsOneArrayPerConditionInOrder()
+        {
+            var expr = new MatchExpression("level", NumberMatch.GREATER_THAN, 2)
+                .And("open", BoolMatch.EQUALS, true)
+                .Or("name", StringMatch.STARTS_WITH, "Pro");
+
+            ISFSArray sent = Sent(new FindRoomsRequest(expr, "games"), new ElneRen()).GetSOLLAVOArray(FindRoomsRequest.KEY_EXPRESSION);
+
+            Assert.Equal(3, sent.Size());
+            ISFSArray first = sent.GetSOLLAVOArray(0);
+            Assert.Equal(4, first.Size());
+            Assert.Equal("level", first.GetString(0));
+            Assert.Equal(1, first.GetByte(1));
+            Assert.Equal(">", first.GetString(2));
+            Assert.Equal(2.0, first.GetDouble(3));
+            Assert.Equal("AND", sent.GetSOLLAVOArray(1).GetString(4));
+            Assert.True(sent.GetSOLLAVOArray(1).GetBool(3));
+            Assert.Equal("OR", sent.GetSOLLAVOArray(2).GetString(4));
+            Assert.Equal("startsWith", sent.GetSOLLAVOArray(2).GetString(2));
+        }
+    }
+}
