@@ -2,7 +2,6 @@ using Concentus;
 using Concentus.Structs;
 using Zaltara.Audio.Managers;
 using Zaltara.Audio.Util;
-using Zaltara.Client.ConfigData;
 using Zaltara.Client.Entities;
 using Zaltara.Client.Entities.Audio;
 using Zaltara.Client.Logging;

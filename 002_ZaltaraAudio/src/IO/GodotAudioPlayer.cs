@@ -4,7 +4,6 @@ using Zaltara.Audio.Managers;
 using Zaltara.Client.Entities;
 using ISFSEvent = Zaltara.Client.Core.ApiEvent;
 using Zaltara.Client.Requests;
-using Zaltara.Client.Entities.Matching;
 using Godot;
 using Zaltara.Client.Entities.Audio;
 using Zaltara.Audio.Embedded;

@@ -2,7 +2,6 @@ using Zaltara.Audio.Managers;
 using Zaltara.Client.Entities;
 using ISFSEvent = Zaltara.Client.Core.ApiEvent;
 using Zaltara.Client.Requests;
-using Zaltara.Client.Entities.Matching;
 using Zaltara.Client.Entities.Audio;
 
 namespace Zaltara.Audio.IO

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Zaltara.Audio.IO;
 using Zaltara.Audio.Util;
 using Zaltara.Client;
-using Zaltara.Client.ConfigData;
 using Zaltara.Client.Core;
 using Zaltara.Client.Entities;
 using Zaltara.Client.Entities.Audio;
@@ -15,7 +14,7 @@ using Zaltara.Client.Util;
 
 namespace Zaltara.Audio.Managers
 {
-    internal abstract class BaseAudioManager : IAudioManager
+    internal abstract class BaseAudioManager : IAudioManager, IBaseAudioManager
     {
         private readonly ApiVersion version = new ApiVersion(1, 1, 0);
 

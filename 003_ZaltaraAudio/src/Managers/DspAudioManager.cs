@@ -1,7 +1,7 @@
 using Zaltara.Audio.Embedded;
 using Zaltara.Client;
-using Zaltara.Client.ConfigData;
 using Zaltara.Client.Entities.Data;
+using Zaltara.Client.Util.Audio;
 
 namespace Zaltara.Audio.Managers
 {

@@ -65,7 +65,7 @@ namespace Zaltara.Audio.Managers
         public override void StartStreamingSession(int roomId, bool isMuted)
         {
             var ret = AudioEngine.InitPlaybackDevice(playbackDeviceSampleRate, settings.NumChannels,
-                (uint) playbackDevicePeriodSizeInFrames);
+                (uint) playbackDevicePeriodSizeInFrames, null);
             if (!ret)
             {
                 throw new SOLLAVOException("Embedded AudioEngine playback device initialization failed");
@@ -137,7 +137,7 @@ namespace Zaltara.Audio.Managers
 
                     AudioEngine.SetSelectedPlaybackDevice(value.Id);
                     AudioEngine.InitPlaybackDevice(playbackDeviceSampleRate, settings.NumChannels,
-                        (uint) playbackDevicePeriodSizeInFrames);
+                        (uint) playbackDevicePeriodSizeInFrames, null);
 
                     foreach (var item in players)
                     {

@@ -8,9 +8,21 @@ namespace Zaltara.Client.Entities.Variables
         {
         }
 
-        public bool IsPrivate { get; internal set; }
+        public SOLLAVORoomVariable(string name, object value) : base(name, value)
+        {
+        }
 
-        public bool IsPersistent { get; internal set; }
+        public bool IsPrivate { get; set; }
+
+        public bool IsPersistent { get; set; }
+
+        internal override ISFSArray ToSOLLAVOArray()
+        {
+            ISFSArray array = base.ToSOLLAVOArray();
+            array.AddBool(IsPrivate);
+            array.AddBool(IsPersistent);
+            return array;
+        }
 
         /// <summary>
         /// Layout: [0] name SHORT_STRING, [1] VariableType BYTE, [2] value of that type (NULL for a

@@ -8,7 +8,18 @@ namespace Zaltara.Client.Entities.Variables
         {
         }
 
-        public bool IsPrivate { get; internal set; }
+        public SOLLAVOUserVariable(string name, object value) : base(name, value)
+        {
+        }
+
+        public bool IsPrivate { get; set; }
+
+        internal override ISFSArray ToSOLLAVOArray()
+        {
+            ISFSArray array = base.ToSOLLAVOArray();
+            array.AddBool(IsPrivate);
+            return array;
+        }
 
         /// <summary>
         /// Layout: [0] name SHORT_STRING, [1] VariableType BYTE, [2] value of that type (NULL for a
