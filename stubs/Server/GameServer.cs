@@ -41,13 +41,18 @@ namespace Zaltara.Server
         }
 
         /// <summary>
-        /// Starts listening on Settings.Host. A TCP port of 0 picks a free one and writes it back
-        /// into the settings. Dispose stops the server.
+        /// Starts listening on Settings.Host (a loopback address). A TCP port of 0 picks a free one
+        /// and writes it back into the settings. Dispose stops the server.
         /// </summary>
         public static GameServer Start(ServerSettings settings, Action<string> logger = null)
         {
+            IPAddress address = IPAddress.Parse(settings.Host);
+
+            if (!IPAddress.IsLoopback(address))
+                throw new ArgumentException("The stand-in listens on loopback addresses only, not " + settings.Host);
+
             GameServer server = new GameServer(settings) { Logger = logger };
-            server.listener = new TcpListener(IPAddress.Parse(settings.Host), settings.TcpPort);
+            server.listener = new TcpListener(address, settings.TcpPort);
             server.listener.Start();
             settings.TcpPort = ((IPEndPoint)server.listener.LocalEndpoint).Port;
             server.listener.BeginAcceptTcpClient(server.OnAccept, null);
@@ -124,7 +129,7 @@ namespace Zaltara.Server
 
                 bool open = frame.Controller == 0 && (frame.Action == BaseRequest.Handshake || frame.Action == BaseRequest.Login || frame.Action == BaseRequest.PingPong);
 
-                if (!session.HandshakeDone && frame.Action != BaseRequest.Handshake)
+                if (!session.HandshakeDone && !(frame.Controller == 0 && frame.Action == BaseRequest.Handshake))
                     return;
 
                 if (session.User == null && !open)
@@ -160,7 +165,7 @@ namespace Zaltara.Server
             BaseRequest.SetBuddyVariables, BaseRequest.GoOnline, BaseRequest.InvitationReply, BaseRequest.QuickJoinGame
         };
 
-        /// <summary>Sends a controller-0 answer back the way the frame came.</summary>
+        /// <summary>Sends an answer (controller 0 unless told) back the way the frame came.</summary>
         internal void Reply(Session session, Frame frame, int action, ISFSObject obj, int controller = 0)
         {
             if (frame.ReplyVia != null)

@@ -17,7 +17,7 @@ namespace Zaltara.Server
         public readonly FrameCodec Codec;
         public string Token = Guid.NewGuid().ToString("N");
         public bool HandshakeDone;
-        /// <summary>Set when the server ends the session (kick, idle, logout): no reconnection then.</summary>
+        /// <summary>Set when the server ends the session with the 1005 push: no reconnection then.</summary>
         public bool EndedByServer;
         public ZoneUser User;
         public DateTime LastActivity = DateTime.UtcNow;
