@@ -38,6 +38,7 @@ namespace Zaltara.Server
             RegisterInvitationHandlers();
             RegisterMMOHandlers();
             RegisterClusterHandlers();
+            RegisterAudioHandlers();
         }
 
         /// <summary>
@@ -56,6 +57,8 @@ namespace Zaltara.Server
             server.listener.Start();
             settings.TcpPort = ((IPEndPoint)server.listener.LocalEndpoint).Port;
             server.listener.BeginAcceptTcpClient(server.OnAccept, null);
+            server.StartHttp();
+            server.StartUdp(address);
             server.timer = new Timer(_ => server.OnTick(), null, 500, 500);
             server.Log("listening on " + settings.Host + ":" + settings.TcpPort + ", zone " + settings.Zone);
             return server;
@@ -65,9 +68,12 @@ namespace Zaltara.Server
         {
             timer?.Dispose();
             listener?.Stop();
+            udp?.Dispose();
 
             foreach (Session s in SessionsSnapshot())
                 s.Close();
+
+            StopHttp();
         }
 
         public void Log(string line)

@@ -29,11 +29,13 @@ namespace Zaltara.Server
         public Dictionary<string, string> Users = new Dictionary<string, string>();
         /// <summary>User names that log in as moderators (privilege 2).</summary>
         public HashSet<string> Moderators = new HashSet<string>();
+        /// <summary>User names that log in as administrators (privilege 3).</summary>
+        public HashSet<string> Admins = new HashSet<string>();
 
         private static readonly string Usage =
             "Options: --host H --port N --http-port N --https-port N --udp-port N --zone NAME --idle-timeout SEC\n" +
             "         --reconnection SEC --game-server-host H --audio --compression-threshold N --max-message-size N\n" +
-            "         --user NAME:PASSWORD (repeatable) --moderator NAME (repeatable)";
+            "         --user NAME:PASSWORD (repeatable) --moderator NAME (repeatable) --admin NAME (repeatable)";
 
         public static ServerSettings Parse(string[] args)
         {
@@ -68,6 +70,7 @@ namespace Zaltara.Server
                     case "--compression-threshold": s.CompressionThreshold = int.Parse(v); break;
                     case "--max-message-size": s.MaxMessageSize = int.Parse(v); break;
                     case "--moderator": s.Moderators.Add(v); break;
+                    case "--admin": s.Admins.Add(v); break;
                     case "--user":
                         int sep = v.IndexOf(':');
                         if (sep < 1)

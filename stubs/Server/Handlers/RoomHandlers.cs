@@ -152,6 +152,8 @@ namespace Zaltara.Server
             if (room.IsMMO)
                 LeaveProximity(user, room);
 
+            EndAudioStream(user, room);
+
             if (room.Owner != null && room.Users.Count == 0)
                 RemoveRoom(room);
             else

@@ -92,7 +92,7 @@ namespace Zaltara.Server
             }
 
             ZoneUser user = Zone.AddUser(name);
-            user.PrivilegeId = Settings.Moderators.Contains(name) ? (short)UserPrivileges.MODERATOR : privilege;
+            user.PrivilegeId = Settings.Admins.Contains(name) ? (short)UserPrivileges.ADMINISTRATOR : Settings.Moderators.Contains(name) ? (short)UserPrivileges.MODERATOR : privilege;
             user.Session = s;
             user.Groups.Add("default");
             s.User = user;

@@ -1,0 +1,122 @@
+using System.Net;
+using System.Net.Sockets;
+using Xunit;
+using Zaltara.Client;
+using Zaltara.Client.BitSwarm;
+using Zaltara.Client.Core;
+using Zaltara.Client.Entities.Data;
+using Zaltara.Client.Requests;
+
+namespace ZaltaraClient.Tests.Jobs
+{
+    /// <summary>Jobs J2-J6: WebSocket, HTTP tunnel, encryption, compression, reconnection.</summary>
+    public class TransportJobTests
+    {
+        /// <summary>An extension call the stand-in echoes: a round trip through whatever carries the session.</summary>
+        private static string Echo(TestClient c, string text)
+        {
+            ISFSObject p = SOLLAVOObject.NewInstance();
+            p.PutText("text", text);
+            c.Sfs.Send(new ExtensionRequest("echo", p));
+            return ((ISFSObject)c.Wait(SOLLAVOEvent.EXTENSION_RESPONSE).GetParam(EventParam.ExtParams)).GetText("text");
+        }
+
+        /// <summary>A loopback port nothing listens on.</summary>
+        private static int FreePort()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        [Fact]
+        public void J2_WebSocketCarriesTheSession()
+        {
+            using StandIn server = new StandIn();
+            ConfigData cfg = server.Config();
+            cfg.UseWebSocket = true;
+            cfg.Port = FreePort();
+
+            TestClient c = server.Login("wendy", cfg);
+            Assert.Equal(ConnectionMode.WEBSOCKET, c.Sfs.BitSwarm.ConnectionMode);
+            Assert.Equal("over ws", Echo(c, "over ws"));
+        }
+
+        [Fact]
+        public void J3_HttpTunnelTakesOverWhenTcpIsRefused()
+        {
+            using StandIn server = new StandIn();
+            ConfigData cfg = server.Config();
+            cfg.Port = FreePort();
+            cfg.BlueBox.IsActive = true;
+            cfg.BlueBox.PollingRate = 50;
+
+            TestClient c = server.Login("tina", cfg);
+            Assert.Equal(ConnectionMode.HTTP, c.Sfs.BitSwarm.ConnectionMode);
+            Assert.Equal("over http", Echo(c, "over http"));
+        }
+
+        [Fact]
+        public void J4_EncryptionOverTcpAndWss()
+        {
+            using StandIn server = new StandIn();
+            ConfigData cfg = server.Config();
+            cfg.UseSSL = true;
+            cfg.AllowUnsafeSSL = true;
+
+            // TCP: key exchange over HTTPS, then every frame is AES-encrypted both ways.
+            TestClient c = server.Login("eve", cfg);
+            Assert.True(c.Sfs.BitSwarm.UseEncryption);
+            Assert.Equal("sealed", Echo(c, "sealed"));
+
+            // WebSocket: wss on the HTTPS port, TLS alone.
+            cfg.UseWebSocket = true;
+            TestClient w = server.Login("wes", cfg);
+            Assert.False(w.Sfs.BitSwarm.UseEncryption);
+            Assert.Equal("over wss", Echo(w, "over wss"));
+
+            // Without AllowUnsafeSSL the self-signed certificate fails the key exchange.
+            ConfigData strict = server.Config();
+            strict.UseSSL = true;
+            TestClient f = new TestClient();
+            f.Sfs.Connect(strict);
+            Assert.False((bool)f.Wait(SOLLAVOEvent.CONNECTION).GetParam(EventParam.Success));
+        }
+
+        [Fact]
+        public void J5_LargeMessagesTravelCompressedBothWays()
+        {
+            // 160 KB of text is sent only if compression brings it under the 10000 bytes allowed.
+            using StandIn server = new StandIn(s => { s.CompressionThreshold = 1024; s.MaxMessageSize = 10000; });
+            TestClient c = server.Login("carl");
+            string big = string.Concat(Enumerable.Repeat("zaltara ", 20000));
+
+            Assert.Equal(1024, c.Sfs.BitSwarm.ConnSettings.CompressionThreshold);
+            Assert.Equal(big, Echo(c, big));
+        }
+
+        [Fact]
+        public void J6_ReconnectionResumesWithinTheWindowOnly()
+        {
+            using StandIn server = new StandIn(s => s.ReconnectionSeconds = 3);
+            TestClient c = server.Login("ron");
+            c.Sfs.Send(new JoinRoomRequest("Lobby"));
+            c.Wait(SOLLAVOEvent.ROOM_JOIN);
+
+            c.Sfs.KillConnection();
+            c.Wait(SOLLAVOEvent.CONNECTION_RETRY);
+            c.Wait(SOLLAVOEvent.CONNECTION_RESUME);
+            c.Sfs.Send(new PublicMessageRequest("still here"));
+            Assert.Equal("still here", c.Wait(SOLLAVOEvent.PUBLIC_MESSAGE).GetParam(EventParam.Message));
+
+            // Nothing answers the retries any more: the window runs out.
+            c.Sfs.KillConnection();
+            c.Wait(SOLLAVOEvent.CONNECTION_RETRY);
+            server.Server.Dispose();
+            c.Wait(SOLLAVOEvent.CONNECTION_LOST);
+            Assert.False(c.Gets(SOLLAVOEvent.CONNECTION_RESUME, 0));
+        }
+    }
+}
