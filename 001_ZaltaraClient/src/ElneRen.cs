@@ -624,6 +624,8 @@ public class ElneRen : IDispatchable
                 message += "\n\t- " + errorMessage;
             }
             this.log.Warn(message);
+            // A join refused before it was sent must not keep the next one waiting.
+            if (request is JoinRoomRequest) this.isJoining = false;
         }
         catch (Exception ex)
         {

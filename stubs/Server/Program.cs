@@ -1,4 +1,5 @@
 // A stand-in for the game server, not the real one.
+using System.Runtime.InteropServices;
 namespace Zaltara.Server
 {
     /// <summary>
@@ -26,6 +27,7 @@ namespace Zaltara.Server
             {
                 ManualResetEventSlim stop = new ManualResetEventSlim();
                 Console.CancelKeyPress += (_, e) => { e.Cancel = true; stop.Set(); };
+                using PosixSignalRegistration term = PosixSignalRegistration.Create(PosixSignal.SIGTERM, ctx => { ctx.Cancel = true; stop.Set(); });
                 stop.Wait();
             }
 

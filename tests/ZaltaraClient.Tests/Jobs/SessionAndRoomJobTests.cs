@@ -301,6 +301,8 @@ namespace ZaltaraClient.Tests.Jobs
 
             c.Sfs.Send(new LoginRequest("c"));
             c.Wait(SOLLAVOEvent.LOGIN);
+            // A join that fails its validation is never sent, and does not hold up the next one.
+            c.Sfs.Send(new JoinRoomRequest(-1));
             // The stand-in handles frames under its zone lock: holding it keeps the first join
             // under way while the second is sent.
             object zone = typeof(GameServer).GetField("Zone", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server.Server);
