@@ -44,9 +44,8 @@ sfs.AddEventListener(SOLLAVOEvent.PUBLIC_MESSAGE, e =>
 {
     Print(e);
     ISFSObject data = new SOLLAVOObject();
-    data.PutInt("n1", 26);
-    data.PutInt("n2", 16);
-    sfs.Send(new ExtensionRequest("add", data));
+    data.PutString("text", "ping");
+    sfs.Send(new ExtensionRequest("echo", data));
 });
 sfs.AddEventListener(SOLLAVOEvent.EXTENSION_RESPONSE, e =>
 {

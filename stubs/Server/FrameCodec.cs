@@ -25,6 +25,12 @@ namespace Zaltara.Server
         /// <summary>32 bytes: AES key (0-15) then IV (16-31), as the client's CryptoKey splits it. Null: no encryption.</summary>
         public byte[] CryptoKey;
 
+        /// <summary>
+        /// Set by the first encrypted frame read: only then does the client hold the key, so
+        /// outgoing frames stay plain until it (the client decrypts only frames marked encrypted).
+        /// </summary>
+        private bool clientHasKey;
+
         public FrameCodec(int compressionThreshold)
         {
             CompressionThreshold = compressionThreshold;
@@ -48,11 +54,13 @@ namespace Zaltara.Server
             if (compressed)
                 payload = compressor.Compress(payload);
 
-            if (CryptoKey != null)
+            bool encrypted = CryptoKey != null && clientHasKey;
+
+            if (encrypted)
                 payload = Crypt(payload, true);
 
             bool big = payload.Length > ProtocolUtils.UINT16_MAX_VALUE;
-            PacketHeader header = new PacketHeader(compressed, CryptoKey != null, big, raw);
+            PacketHeader header = new PacketHeader(compressed, encrypted, big, raw);
 
             ByteBuffer buff = new ByteBuffer(payload.Length + 5);
             buff.Put(ProtocolUtils.EncodePacketHeader(header));
@@ -115,6 +123,7 @@ namespace Zaltara.Server
                     throw new InvalidDataException("Encrypted frame but no key for this session");
 
                 payload = Crypt(payload, false);
+                clientHasKey = true;
             }
 
             if (header.IsCompressed)

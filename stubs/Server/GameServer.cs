@@ -218,12 +218,12 @@ namespace Zaltara.Server
             }
         }
 
-        /// <summary>Pushes 1005 with the reason (0 idle, 1 kicked, 2 banned, 3 unknown) and closes.</summary>
-        internal void Disconnect(Session session, byte reason)
+        /// <summary>Pushes 1005 with the idle reason (0) and closes, with no reconnection after it.</summary>
+        internal void Disconnect(Session session)
         {
             ISFSObject o = SOLLAVOObject.NewInstance();
-            o.PutByte(PushKeys.DISCONNECT_REASON, reason);
-            session.EndedByServer = reason != 3;
+            o.PutByte(PushKeys.DISCONNECT_REASON, 0);
+            session.EndedByServer = true;
             session.Send(0, PushKeys.ClientDisconnect, o);
             // The client closes on the push; close here too after it had time to read it.
             Task.Delay(300).ContinueWith(_ => session.Close());
@@ -238,7 +238,7 @@ namespace Zaltara.Server
                 if (!s.EndedByServer && (now - s.LastActivity).TotalSeconds > Settings.IdleTimeoutSeconds)
                 {
                     Log("idle session closed");
-                    Disconnect(s, 0);
+                    Disconnect(s);
                 }
             }
 

@@ -79,7 +79,7 @@ namespace Zaltara.Server
         /// <summary>Users that see a room in their list: those subscribed to its group.</summary>
         public IEnumerable<ZoneUser> Subscribers(ZoneRoom room)
         {
-            return Users.Values.Where(u => u.Session != null && u.Groups.Contains(room.GroupId));
+            return Users.Values.Where(u => u.Groups.Contains(room.GroupId));
         }
     }
 
@@ -90,6 +90,5 @@ namespace Zaltara.Server
         public ZoneUser Inviter;
         public readonly HashSet<int> Invitees = new HashSet<int>();
         public DateTime Expires;
-        public ISFSObject Params;
     }
 }

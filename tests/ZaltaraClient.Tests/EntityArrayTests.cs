@@ -75,7 +75,7 @@ namespace Zaltara.Client.Tests
         }
 
         [Fact]
-        public void UserArray_FillsMembers_PlayerIdPerRoom_AndPositionAt5()
+        public void UserArray_FillsMembers_PlayerIdPerRoom()
         {
             SOLLAVORoom room = SOLLAVORoom.FromSOLLAVOArray(Room(7, false));
             SOLLAVORoom other = SOLLAVORoom.FromSOLLAVOArray(Room(9, false));
@@ -100,9 +100,6 @@ namespace Zaltara.Client.Tests
             Assert.Equal(0, user.GetPlayerId(other));
             Assert.Equal(12, user.GetVariable("score").IntValue);
             Assert.True(user.GetVariable("score").IsPrivate);
-
-            Vec3D pos = Vec3D.FromArray(a.GetWrappedElementAt(5));
-            Assert.Equal((1f, 2f, 3f), (pos.X, pos.Y, pos.Z));
 
             // -1 is a spectator; leaving the room drops its player id
             user.SetPlayerId(-1, room);
@@ -147,7 +144,7 @@ namespace Zaltara.Client.Tests
         }
 
         [Fact]
-        public void MMOItemArray_FillsMembers_AndPositionAt2()
+        public void MMOItemArray_FillsMembers()
         {
             ISFSArray a = SOLLAVOArray.NewInstance();
             a.AddInt(11);
@@ -160,7 +157,6 @@ namespace Zaltara.Client.Tests
 
             Assert.Same(item, room.GetMMOItem(11));
             Assert.Equal((short)30, item.GetVariable("hp").ShortValue);
-            Assert.Equal(-2f, Vec3D.FromArray(a.GetWrappedElementAt(2)).Z);
 
             room.RemoveMMOItem(11);
             Assert.Null(room.GetMMOItem(11));

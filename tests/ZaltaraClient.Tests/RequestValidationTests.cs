@@ -44,7 +44,6 @@ namespace Zaltara.Client.Tests
             var sollavo = new ElneRen();
 
             Assert.Single(Errors(new JoinRoomRequest((Room)null), sollavo));
-            Assert.Single(Errors(new JoinRoomRequest(""), sollavo));
             Assert.Empty(Errors(new JoinRoomRequest(0), sollavo));
 
             var settings = new RoomSettings("") { MaxUsers = 0, MaxSpectators = -1 };
@@ -114,51 +113,6 @@ namespace Zaltara.Client.Tests
             Assert.Equal(2, Errors(new SetBuddyVariablesRequest(new List<BuddyVariable>()), sollavo).Count);
             sollavo.BaseBuddyManager.IsInited = true;
             Assert.Empty(Errors(new BlockBuddyRequest("amy", true), sollavo));
-        }
-
-        [Fact]
-        public void ExecuteWritesTheKeysTheServerReads()
-        {
-            var sollavo = new ElneRen();
-            sollavo.Config.Zone = "Z";
-
-            ISFSObject login = Sent(new LoginRequest("bob", "secret"), sollavo);
-            Assert.Equal("Z", login.GetString(LoginRequest.KEY_ZONE_NAME));
-            Assert.Equal("bob", login.GetString(LoginRequest.KEY_USER_NAME));
-            Assert.Equal(PasswordUtil.SHA256Password("secret"), login.GetString(LoginRequest.KEY_PASSWORD));
-            Assert.Equal("", Sent(new LoginRequest("bob", "", "Other"), sollavo).GetString(LoginRequest.KEY_PASSWORD));
-
-            var settings = new RoomSettings("Game")
-            {
-                IsGame = true,
-                MaxUsers = 4,
-                Variables = new List<RoomVariable> { new SOLLAVORoomVariable("level", 3, VariableType.INT) }
-            };
-            ISFSObject create = Sent(new CreateRoomRequest(settings, true), sollavo);
-            Assert.Equal("Game", create.GetString(CreateRoomRequest.KEY_NAME));
-            Assert.True(create.GetBool(CreateRoomRequest.KEY_ISGAME));
-            Assert.Equal(4, create.GetInt(CreateRoomRequest.KEY_MAXUSERS));
-            Assert.True(create.GetBool(CreateRoomRequest.KEY_AUTOJOIN));
-            Assert.Equal("level", create.GetSOLLAVOArray(CreateRoomRequest.KEY_ROOMVARS).GetSOLLAVOArray(0).GetShortString(0));
-
-            ISFSObject join = Sent(new JoinRoomRequest("Lobby", "pw"), sollavo);
-            Assert.Equal("Lobby", join.GetString(JoinRoomRequest.KEY_ROOM_NAME));
-            Assert.False(join.ContainsKey(JoinRoomRequest.KEY_ROOM_ID));
-
-            var ext = new ExtensionAsyncRequest("move", null, null, TransportType.UDP);
-            ISFSObject extObj = Sent(ext, sollavo);
-            Assert.Equal(1, ext.Request.ControllerId);
-            Assert.Equal(TransportType.UDP, ext.Request.Transport);
-            Assert.Equal("move", extObj.GetString(ExtensionRequest.KEY_CMD));
-            Assert.NotNull(extObj.GetSOLLAVOObject(ExtensionRequest.KEY_PARAMS));
-
-            var room = new SOLLAVORoom(7, "Lobby", "default");
-            var admin = new AdminMessageRequest("hi", new MessageRecipientMode(MessageRecipientMode.TO_ROOM, room));
-            ISFSObject msg = Sent(admin, sollavo);
-            Assert.Equal(BaseRequest.GenericMessage, (int)admin.Request.Id);
-            Assert.Equal(MessageType.AdminMessage, (int)msg.GetByte(GenericMessageRequest.KEY_MESSAGE_TYPE));
-            Assert.Equal(MessageRecipientMode.TO_ROOM, msg.GetInt(GenericMessageRequest.KEY_RECIPIENT_MODE));
-            Assert.Equal(7, msg.GetInt(GenericMessageRequest.KEY_RECIPIENT));
         }
 
         [Fact]

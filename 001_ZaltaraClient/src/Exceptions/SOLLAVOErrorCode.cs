@@ -16,8 +16,6 @@ namespace Zaltara.Client.Exceptions
         LOGIN_BAD_PASSWORD = 11,
         LOGIN_ALREADY_LOGGED = 12,
         LOGIN_ZONE_UNKNOWN = 13,
-        LOGIN_ZONE_FULL = 14,
-        LOGIN_GUEST_NOT_ALLOWED = 15,
 
         // Rooms
         ROOM_NAME_TAKEN = 20,
@@ -25,14 +23,12 @@ namespace Zaltara.Client.Exceptions
         ROOM_WRONG_PASSWORD = 22,
         ROOM_NOT_FOUND = 23,
         ROOM_NOT_JOINED = 24,
-        ROOM_MAX_ROOMS = 25,
         ROOM_BANNED = 26,
         ROOM_GROUP_ALREADY_SUBSCRIBED = 27,
         ROOM_GROUP_NOT_SUBSCRIBED = 28,
 
         // Buddy list
         BUDDY_LIST_NOT_INITED = 40,
-        BUDDY_LIST_FULL = 41,
         BUDDY_ALREADY_IN_LIST = 42,
         BUDDY_NOT_FOUND = 43,
 

@@ -19,21 +19,17 @@ namespace Zaltara.Client.Util
             { SOLLAVOErrorCode.LOGIN_BAD_PASSWORD, "Login failed, bad password for user: {0}" },
             { SOLLAVOErrorCode.LOGIN_ALREADY_LOGGED, "Login failed, user already logged in: {0}" },
             { SOLLAVOErrorCode.LOGIN_ZONE_UNKNOWN, "Login failed, unknown zone: {0}" },
-            { SOLLAVOErrorCode.LOGIN_ZONE_FULL, "Login failed, zone {0} is full" },
-            { SOLLAVOErrorCode.LOGIN_GUEST_NOT_ALLOWED, "Login failed, guest users are not allowed in zone {0}" },
 
             { SOLLAVOErrorCode.ROOM_NAME_TAKEN, "A room named {0} already exists" },
             { SOLLAVOErrorCode.ROOM_FULL, "Room {0} is full" },
             { SOLLAVOErrorCode.ROOM_WRONG_PASSWORD, "Wrong password for room {0}" },
             { SOLLAVOErrorCode.ROOM_NOT_FOUND, "Room {0} does not exist" },
             { SOLLAVOErrorCode.ROOM_NOT_JOINED, "The user is not joined in room {0}" },
-            { SOLLAVOErrorCode.ROOM_MAX_ROOMS, "The user cannot create more than {0} rooms" },
             { SOLLAVOErrorCode.ROOM_BANNED, "The user is banned from room {0}" },
             { SOLLAVOErrorCode.ROOM_GROUP_ALREADY_SUBSCRIBED, "Room group {0} is already subscribed" },
             { SOLLAVOErrorCode.ROOM_GROUP_NOT_SUBSCRIBED, "Room group {0} is not subscribed" },
 
             { SOLLAVOErrorCode.BUDDY_LIST_NOT_INITED, "The buddy list is not initialized" },
-            { SOLLAVOErrorCode.BUDDY_LIST_FULL, "The buddy list is full ({0} buddies)" },
             { SOLLAVOErrorCode.BUDDY_ALREADY_IN_LIST, "{0} is already in the buddy list" },
             { SOLLAVOErrorCode.BUDDY_NOT_FOUND, "{0} is not in the buddy list" },
 

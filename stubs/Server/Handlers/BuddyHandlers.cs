@@ -13,7 +13,6 @@ namespace Zaltara.Server
     /// </summary>
     public sealed partial class GameServer
     {
-        private const int MaxBuddies = 20;
         private static readonly string[] BuddyStates = { "Available", "Away", "Occupied" };
 
         private void RegisterBuddyHandlers()
@@ -62,12 +61,8 @@ namespace Zaltara.Server
             if (BuddyListNotInited(s, f))
                 return;
 
-            if (name == s.User.Name)
-                Reply(s, f, BaseRequest.AddBuddy, Error(SOLLAVOErrorCode.INVALID_REQUEST, "cannot add yourself"));
-            else if (s.User.Buddies.ContainsKey(name))
+            if (s.User.Buddies.ContainsKey(name))
                 Reply(s, f, BaseRequest.AddBuddy, Error(SOLLAVOErrorCode.BUDDY_ALREADY_IN_LIST, name));
-            else if (s.User.Buddies.Count >= MaxBuddies)
-                Reply(s, f, BaseRequest.AddBuddy, Error(SOLLAVOErrorCode.BUDDY_LIST_FULL, MaxBuddies.ToString()));
             else
             {
                 s.User.Buddies[name] = false;

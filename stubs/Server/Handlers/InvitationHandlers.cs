@@ -25,17 +25,17 @@ namespace Zaltara.Server
             {
                 Id = Zone.NextInvitationId(),
                 Inviter = s.User,
-                Expires = DateTime.UtcNow.AddSeconds(f.Params.GetShort(InviteUsersRequest.KEY_TIME) ?? 30),
-                Params = f.Params.GetSOLLAVOObject(InviteUsersRequest.KEY_PARAMS)
+                Expires = DateTime.UtcNow.AddSeconds(f.Params.GetShort(InviteUsersRequest.KEY_TIME) ?? 30)
             };
+            ISFSObject invitationParams = f.Params.GetSOLLAVOObject(InviteUsersRequest.KEY_PARAMS);
 
             ISFSObject o = SOLLAVOObject.NewInstance();
             o.PutSOLLAVOArray(InviteUsersRequest.KEY_USER, UserArray(s.User, null));
             o.PutShort(InviteUsersRequest.KEY_TIME, f.Params.GetShort(InviteUsersRequest.KEY_TIME) ?? 30);
             o.PutInt(InviteUsersRequest.KEY_INVITATION_ID, inv.Id);
 
-            if (inv.Params != null)
-                o.PutSOLLAVOObject(InviteUsersRequest.KEY_PARAMS, inv.Params);
+            if (invitationParams != null)
+                o.PutSOLLAVOObject(InviteUsersRequest.KEY_PARAMS, invitationParams);
 
             foreach (int id in f.Params.GetIntArray(InviteUsersRequest.KEY_INVITED_USERS))
             {

@@ -198,21 +198,30 @@ namespace Zaltara.Server
                 return;
             }
 
-            if (Zone.Rooms.Values.Count(r => r.Owner == s.User) >= 5)
-            {
-                Reply(s, f, BaseRequest.CreateRoom, Error(SOLLAVOErrorCode.ROOM_MAX_ROOMS, "5"));
-                return;
-            }
+            ZoneRoom room = CreateRoom(p, s.User);
+            ISFSObject o = SOLLAVOObject.NewInstance();
+            o.PutSOLLAVOArray(CreateRoomRequest.KEY_ROOM, RoomArray(room));
+            Reply(s, f, BaseRequest.CreateRoom, o);
 
+            if (p.GetBool(CreateRoomRequest.KEY_AUTOJOIN) == true)
+            {
+                LeaveRoomToLeave(s.User, p.GetInt(CreateRoomRequest.KEY_ROOM_TO_LEAVE));
+                JoinRoom(s.User, room, false);
+            }
+        }
+
+        /// <summary>Adds a room made from create-room settings, owned by the user; the group's other subscribers get it.</summary>
+        private ZoneRoom CreateRoom(ISFSObject p, ZoneUser owner)
+        {
             ZoneRoom room = new ZoneRoom
             {
-                Name = name,
+                Name = p.GetString(CreateRoomRequest.KEY_NAME),
                 Password = p.GetString(CreateRoomRequest.KEY_PASSWORD) ?? "",
                 GroupId = p.GetString(CreateRoomRequest.KEY_GROUP_ID) ?? "default",
                 IsGame = p.GetBool(CreateRoomRequest.KEY_ISGAME) == true,
                 MaxUsers = p.GetInt(CreateRoomRequest.KEY_MAXUSERS) ?? 10,
                 MaxSpectators = p.GetInt(CreateRoomRequest.KEY_MAXSPECTATORS) ?? 0,
-                Owner = s.User
+                Owner = owner
             };
 
             if (p.ContainsKey(CreateRoomRequest.KEY_ROOMVARS))
@@ -221,16 +230,11 @@ namespace Zaltara.Server
             Zone.AddRoom(room);
             ISFSObject o = SOLLAVOObject.NewInstance();
             o.PutSOLLAVOArray(CreateRoomRequest.KEY_ROOM, RoomArray(room));
-            Reply(s, f, BaseRequest.CreateRoom, o);
 
-            foreach (ZoneUser u in Zone.Subscribers(room).Where(u => u != s.User))
+            foreach (ZoneUser u in Zone.Subscribers(room).Where(u => u != owner))
                 u.Send(0, BaseRequest.CreateRoom, o);
 
-            if (p.GetBool(CreateRoomRequest.KEY_AUTOJOIN) == true)
-            {
-                LeaveRoomToLeave(s.User, p.GetInt(CreateRoomRequest.KEY_ROOM_TO_LEAVE));
-                JoinRoom(s.User, room, false);
-            }
+            return room;
         }
 
         /// <summary>
@@ -372,7 +376,7 @@ namespace Zaltara.Server
             o.PutInt(SpectatorToPlayerRequest.KEY_ROOM_ID, room.Id);
             o.PutInt(SpectatorToPlayerRequest.KEY_USER_ID, s.User.Id);
             o.PutShort(SpectatorToPlayerRequest.KEY_PLAYER_ID, (short)s.User.PlayerIds[room.Id]);
-            PushRoomChange(room, BaseRequest.SpectatorToPlayer, o);
+            PushSwitch(room, BaseRequest.SpectatorToPlayer, o);
         }
 
         private void OnPlayerToSpectator(Session s, Frame f)
@@ -392,7 +396,16 @@ namespace Zaltara.Server
             ISFSObject o = SOLLAVOObject.NewInstance();
             o.PutInt(PlayerToSpectatorRequest.KEY_ROOM_ID, room.Id);
             o.PutInt(PlayerToSpectatorRequest.KEY_USER_ID, s.User.Id);
-            PushRoomChange(room, BaseRequest.PlayerToSpectator, o);
+            PushSwitch(room, BaseRequest.PlayerToSpectator, o);
+        }
+
+        /// <summary>A spectator/player switch: the users inside get it, the group's other subscribers the new counts.</summary>
+        private void PushSwitch(ZoneRoom room, int action, ISFSObject o)
+        {
+            foreach (ZoneUser u in room.Users)
+                u.Send(0, action, o);
+
+            PushUserCount(room);
         }
 
         /// <summary>
@@ -404,8 +417,7 @@ namespace Zaltara.Server
             ICollection<string> groups = f.Params.GetStringArray(QuickJoinGameRequest.KEY_GROUP_LIST) ?? new List<string>();
             ISFSArray expr = f.Params.GetSOLLAVOArray(QuickJoinGameRequest.KEY_MATCH_EXPRESSION);
 
-            ZoneRoom room = Zone.Rooms.Values.FirstOrDefault(r => r.IsGame && groups.Contains(r.GroupId)
-                && JoinError(s.User, r, r.Name, "", false) == null && (expr == null || Matches(expr, r.Variables)));
+            ZoneRoom room = FreeGameRoom(s.User, groups, expr);
 
             if (room == null)
             {
@@ -415,6 +427,16 @@ namespace Zaltara.Server
 
             LeaveRoomToLeave(s.User, f.Params.GetInt(QuickJoinGameRequest.KEY_ROOM_TO_LEAVE));
             JoinRoom(s.User, room, false);
+        }
+
+        /// <summary>
+        /// The first game room of the groups (of any group when null) that the user may join as a
+        /// player and that matches the expression (any room when null); null if none.
+        /// </summary>
+        private ZoneRoom FreeGameRoom(ZoneUser user, ICollection<string> groups, ISFSArray expr)
+        {
+            return Zone.Rooms.Values.FirstOrDefault(r => r.IsGame && (groups == null || groups.Contains(r.GroupId))
+                && JoinError(user, r, r.Name, "", false) == null && (expr == null || Matches(expr, r.Variables)));
         }
 
         /// <summary>

@@ -69,17 +69,19 @@ namespace Zaltara.Server
                 return;
             }
 
+            ClusterTicket ticket = TakeClusterTicket(name, pass);
+
             if (name.Length == 0)
             {
                 name = Zone.NextGuestName();
                 privilege = (short)UserPrivileges.GUEST;
             }
-            else if (Settings.Users.Count > 0 && !Settings.Users.ContainsKey(name))
+            else if (ticket == null && Settings.Users.Count > 0 && !Settings.Users.ContainsKey(name))
             {
                 Reply(s, f, BaseRequest.Login, Error(SOLLAVOErrorCode.LOGIN_BAD_USER_NAME, name));
                 return;
             }
-            else if (Settings.Users.Count > 0 && PasswordUtil.SHA256Password(Settings.Users[name]) != pass)
+            else if (ticket == null && Settings.Users.Count > 0 && PasswordUtil.SHA256Password(Settings.Users[name]) != pass)
             {
                 Reply(s, f, BaseRequest.Login, Error(SOLLAVOErrorCode.LOGIN_BAD_PASSWORD, name));
                 return;
@@ -113,6 +115,9 @@ namespace Zaltara.Server
 
             Reply(s, f, BaseRequest.Login, o);
             Log("login " + name + " (id " + user.Id + ")");
+
+            if (ticket != null)
+                JoinClusterRoom(user, ticket);
         }
 
         private void OnLogout(Session s, Frame f)

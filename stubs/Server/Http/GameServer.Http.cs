@@ -97,8 +97,10 @@ namespace Zaltara.Server
 
         /// <summary>
         /// The key exchange: the session holding that token gets a new AES key (16 bytes key, then
-        /// 16 bytes IV) and a new token; its frames are encrypted both ways from now on. The reply
-        /// is the base64 text of an object with both. Null: no such session, or it has a key already.
+        /// 16 bytes IV) and a new token. Its frames are decrypted with the key from now on, and
+        /// encrypted once the client's first encrypted frame shows that it holds the key (see
+        /// FrameCodec). The reply is the base64 text of an object with both. Null: no such session,
+        /// or it has a key already.
         /// </summary>
         private string OnCryptoManager(string token)
         {

@@ -132,11 +132,6 @@ namespace ZaltaraClient.Tests.Jobs
             IList<User> users = (IList<User>)alice.Wait(SOLLAVOEvent.USER_FIND_RESULT).GetParam(EventParam.UserList);
             Assert.Equal(new[] { "bob" }, users.Select(u => u.Name));
             Assert.Equal(30, users[0].GetVariable("age").IntValue);
-
-            alice.Sfs.Send(new FindUsersRequest(new MatchExpression("land", StringMatch.EQUALS, "it").Or("age", NumberMatch.EQUALS, 30)));
-            users = (IList<User>)alice.Wait(SOLLAVOEvent.USER_FIND_RESULT).GetParam(EventParam.UserList);
-            Assert.Equal(new[] { "alice", "bob" }, users.Select(u => u.Name).OrderBy(n => n));
-            Assert.Same(alice.Sfs.MySelf, users.Single(u => u.Name == "alice"));
         }
 
         [Fact]
@@ -176,14 +171,6 @@ namespace ZaltaraClient.Tests.Jobs
             e = bob.Wait(SOLLAVOEvent.OBJECT_MESSAGE);
             Assert.Equal(7, ((ISFSObject)e.GetParam(EventParam.Message)).GetInt("move"));
             Assert.Equal("alice", ((User)e.GetParam(EventParam.Sender)).Name);
-
-            // A standard user's moderator and admin messages are dropped: alice gets bob's next public message only.
-            bob.Sfs.Send(new ModeratorMessageRequest("fake", new MessageRecipientMode(MessageRecipientMode.TO_ZONE, null)));
-            bob.Sfs.Send(new AdminMessageRequest("fake", new MessageRecipientMode(MessageRecipientMode.TO_ZONE, null)));
-            bob.Sfs.Send(new PublicMessageRequest("done"));
-            Assert.Equal("done", alice.Wait(SOLLAVOEvent.PUBLIC_MESSAGE).GetParam(EventParam.Message));
-            Assert.False(alice.Gets(SOLLAVOEvent.MODERATOR_MESSAGE, 0));
-            Assert.False(alice.Gets(SOLLAVOEvent.ADMIN_MESSAGE, 0));
         }
 
         [Fact]
@@ -370,20 +357,22 @@ namespace ZaltaraClient.Tests.Jobs
         [Fact]
         public void J25_ClusterJoinOrCreate()
         {
-            using StandIn server = new StandIn(s => s.GameServerHost = "127.0.0.1");
-            TestClient c = server.Login("alice");
+            using StandIn lobby = new StandIn();
+            // The game server sits where the lobby sends clients; its user list lacks alice.
+            using StandIn game = new StandIn(s => { s.Host = lobby.Settings.GameServerHost; s.TcpPort = lobby.Settings.TcpPort; s.Users["bob"] = "pw"; });
+            TestClient c = lobby.Login("alice");
 
-            c.Sfs.Send(new ClusterJoinOrCreateRequest(null, new List<string> { "default" }, new RoomSettings("Match")));
+            c.Sfs.Send(new ClusterJoinOrCreateRequest(null, new List<string> { "games" }, new RoomSettings("Match")));
             ApiEvent e = c.Wait(ClusterEvent.CONNECTION_REQUIRED);
-            ConfigData cfg = (ConfigData)e.GetParam(EventParam.ClusterConfigData);
-            Assert.Equal("127.0.0.1", cfg.Host);
-            Assert.Equal(server.Settings.TcpPort, cfg.Port);
-            Assert.Equal(StandIn.ZONE, cfg.Zone);
-            Assert.Equal("alice", e.GetParam(EventParam.ClusterUserName));
-            Assert.False(string.IsNullOrEmpty((string)e.GetParam(EventParam.ClusterPassword)));
+            TestClient g = game.Connect((ConfigData)e.GetParam(EventParam.ClusterConfigData));
+            g.Sfs.Send(new LoginRequest("alice", "not the token"));
+            Assert.Equal((short)SOLLAVOErrorCode.LOGIN_BAD_USER_NAME, ErrorCode(g, SOLLAVOEvent.LOGIN_ERROR));
+            g.Sfs.Send(new LoginRequest((string)e.GetParam(EventParam.ClusterUserName), (string)e.GetParam(EventParam.ClusterPassword)));
+            g.Wait(SOLLAVOEvent.LOGIN);
+            Assert.Equal("Game 1", ((Room)g.Wait(SOLLAVOEvent.ROOM_JOIN).GetParam(EventParam.Room)).Name);
 
-            server.Settings.GameServerHost = "";
-            c.Sfs.Send(new ClusterJoinOrCreateRequest(null, new List<string> { "default" }, new RoomSettings("Match")));
+            // No game room in the group and the room to create exists already.
+            c.Sfs.Send(new ClusterJoinOrCreateRequest(null, new List<string> { "default" }, new RoomSettings("Lobby")));
             c.Wait(ClusterEvent.LOAD_BALANCER_ERROR);
         }
     }

@@ -119,6 +119,14 @@ namespace ZaltaraClient.Tests.Jobs
             Assert.Equal(0, a.Sfs.RoomManager.RoomCount);
             b.Sfs.Send(new LoginRequest("alice"));
             Assert.Equal("alice", UserOf(b.Wait(SOLLAVOEvent.LOGIN)).Name);
+
+            // A server with a user list checks the password, which LoginRequest sends hashed.
+            using StandIn guarded = new StandIn(s => s.Users["carol"] = "secret");
+            TestClient c = guarded.Connect();
+            c.Sfs.Send(new LoginRequest("carol", "wrong"));
+            Assert.Equal((short)SOLLAVOErrorCode.LOGIN_BAD_PASSWORD, Code(c.Wait(SOLLAVOEvent.LOGIN_ERROR)));
+            c.Sfs.Send(new LoginRequest("carol", "secret"));
+            Assert.Equal("carol", UserOf(c.Wait(SOLLAVOEvent.LOGIN)).Name);
         }
 
         [Fact]

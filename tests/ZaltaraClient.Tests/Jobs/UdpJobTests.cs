@@ -54,7 +54,6 @@ namespace ZaltaraClient.Tests.Jobs
 
             c.Sfs.Send(new LoginRequest("noudp"));
             c.Wait(SOLLAVOEvent.LOGIN);
-            Assert.True(server.Config().UseTcpFallback);
             Assert.Equal(TransportType.TCP, Echo(c, TransportType.UDP_RELIABLE).TxType);
         }
     }

@@ -12,11 +12,6 @@ namespace Zaltara.Client.Entities.Data
 
         private ISFSDataSerializer serializer;
 
-        public static SOLLAVOArray NewFromBinaryData(byte[] bytes)
-        {
-            return DefaultSOLLAVODataSerializer.Instance.Binary2Array(bytes) as SOLLAVOArray;
-        }
-
         public static ISFSArray NewInstance()
         {
             return new SOLLAVOArray();

@@ -5,7 +5,7 @@ namespace Zaltara.Client.Entities.Variables
     public class SOLLAVOBuddyVariable : BaseVariable, BuddyVariable
     {
         /// <summary>
-        /// The type is worked out from the value. The variable is an online one (IsOffline false).
+        /// The type is worked out from the value. The variable is an online one unless IsOffline is set.
         /// </summary>
         public SOLLAVOBuddyVariable(string name, object value) : base(name, value)
         {
@@ -18,7 +18,14 @@ namespace Zaltara.Client.Entities.Variables
         /// <summary>
         /// Offline variables are kept when the buddy leaves the server; the others are volatile.
         /// </summary>
-        public bool IsOffline { get; internal set; }
+        public bool IsOffline { get; set; }
+
+        internal override ISFSArray ToSOLLAVOArray()
+        {
+            ISFSArray array = base.ToSOLLAVOArray();
+            array.AddBool(IsOffline);
+            return array;
+        }
 
         /// <summary>
         /// Layout: [0] name SHORT_STRING, [1] VariableType BYTE, [2] value of that type (NULL for a
