@@ -21,14 +21,22 @@ namespace ZaltaraClient.Tests.Jobs
             return ((ISFSObject)c.Wait(SOLLAVOEvent.EXTENSION_RESPONSE).GetParam(EventParam.ExtParams)).GetText("text");
         }
 
-        /// <summary>A loopback port nothing listens on.</summary>
-        private static int FreePort()
+        /// <summary>
+        /// A loopback port that is bound but never listens, so it stays taken and refuses every
+        /// connection while the tests run.
+        /// </summary>
+        private static readonly Socket Refusing = BindOnly();
+
+        private static Socket BindOnly()
         {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
+            Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            s.Bind(new IPEndPoint(IPAddress.Loopback, 0));
+            return s;
+        }
+
+        private static int RefusedPort()
+        {
+            return ((IPEndPoint)Refusing.LocalEndPoint).Port;
         }
 
         [Fact]
@@ -37,7 +45,7 @@ namespace ZaltaraClient.Tests.Jobs
             using StandIn server = new StandIn();
             ConfigData cfg = server.Config();
             cfg.UseWebSocket = true;
-            cfg.Port = FreePort();
+            cfg.Port = RefusedPort();
 
             TestClient c = server.Login("wendy", cfg);
             Assert.Equal(ConnectionMode.WEBSOCKET, c.Sfs.BitSwarm.ConnectionMode);
@@ -49,7 +57,7 @@ namespace ZaltaraClient.Tests.Jobs
         {
             using StandIn server = new StandIn();
             ConfigData cfg = server.Config();
-            cfg.Port = FreePort();
+            cfg.Port = RefusedPort();
             cfg.BlueBox.IsActive = true;
             cfg.BlueBox.PollingRate = 50;
 
