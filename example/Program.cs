@@ -12,7 +12,7 @@ int port = args.Length > 1 ? int.Parse(args[1]) : 9933;
 string zone = args.Length > 2 ? args[2] : "BasicExamples";
 string roomName = args.Length > 3 ? args[3] : "Lobby";
 
-ElneRen sfs = new ElneRen();
+ElneRen client = new ElneRen();
 ManualResetEventSlim done = new ManualResetEventSlim();
 
 void Print(ApiEvent e)
@@ -20,45 +20,45 @@ void Print(ApiEvent e)
     Console.WriteLine(e.Type + ": " + string.Join(", ", e.Params.Select(p => p.Key + "=" + p.Value)));
 }
 
-sfs.AddEventListener(SOLLAVOEvent.CONNECTION, e =>
+client.AddEventListener(SOLLAVOEvent.CONNECTION, e =>
 {
     Print(e);
     if ((bool)e.GetParam(EventParam.Success))
-        sfs.Send(new LoginRequest("example"));
+        client.Send(new LoginRequest("example"));
     else
         done.Set();
 });
-sfs.AddEventListener(SOLLAVOEvent.LOGIN, e =>
+client.AddEventListener(SOLLAVOEvent.LOGIN, e =>
 {
     Print(e);
-    sfs.Send(new JoinRoomRequest(roomName));
+    client.Send(new JoinRoomRequest(roomName));
 });
-sfs.AddEventListener(SOLLAVOEvent.LOGIN_ERROR, e => { Print(e); done.Set(); });
-sfs.AddEventListener(SOLLAVOEvent.ROOM_JOIN, e =>
+client.AddEventListener(SOLLAVOEvent.LOGIN_ERROR, e => { Print(e); done.Set(); });
+client.AddEventListener(SOLLAVOEvent.ROOM_JOIN, e =>
 {
     Print(e);
-    sfs.Send(new PublicMessageRequest("Hello from the example"));
+    client.Send(new PublicMessageRequest("Hello from the example"));
 });
-sfs.AddEventListener(SOLLAVOEvent.ROOM_JOIN_ERROR, e => { Print(e); done.Set(); });
-sfs.AddEventListener(SOLLAVOEvent.PUBLIC_MESSAGE, e =>
+client.AddEventListener(SOLLAVOEvent.ROOM_JOIN_ERROR, e => { Print(e); done.Set(); });
+client.AddEventListener(SOLLAVOEvent.PUBLIC_MESSAGE, e =>
 {
     Print(e);
     ISFSObject data = new SOLLAVOObject();
     data.PutString("text", "ping");
-    sfs.Send(new ExtensionRequest("echo", data));
+    client.Send(new ExtensionRequest("echo", data));
 });
-sfs.AddEventListener(SOLLAVOEvent.EXTENSION_RESPONSE, e =>
+client.AddEventListener(SOLLAVOEvent.EXTENSION_RESPONSE, e =>
 {
     Print(e);
     Console.WriteLine("  params: " + ((ISFSObject)e.GetParam(EventParam.ExtParams)).GetDump());
     done.Set();
 });
-sfs.AddEventListener(SOLLAVOEvent.CONNECTION_LOST, e => { Print(e); done.Set(); });
+client.AddEventListener(SOLLAVOEvent.CONNECTION_LOST, e => { Print(e); done.Set(); });
 
-sfs.Connect(new ConfigData { Host = host, Port = port, Zone = zone });
+client.Connect(new ConfigData { Host = host, Port = port, Zone = zone });
 
 if (!done.Wait(TimeSpan.FromSeconds(15)))
     Console.WriteLine("Timed out waiting for the server.");
 
-sfs.Disconnect();
+client.Disconnect();
 Thread.Sleep(500);
