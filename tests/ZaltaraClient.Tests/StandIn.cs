@@ -3,6 +3,7 @@ using System.Reflection;
 using Xunit;
 using Zaltara.Client;
 using Zaltara.Client.Core;
+using Zaltara.Client.Entities;
 using Zaltara.Client.Requests;
 using Zaltara.Server;
 
@@ -112,6 +113,13 @@ namespace ZaltaraClient.Tests
                     skipped.Add(e);
                 }
             }
+        }
+
+        /// <summary>Joins a room by name and returns it once ROOM_JOIN arrives.</summary>
+        public Room Join(string room, bool asSpectator = false)
+        {
+            Sfs.Send(new JoinRoomRequest(room, asSpectator: asSpectator));
+            return (Room)Wait(SOLLAVOEvent.ROOM_JOIN).GetParam(EventParam.Room);
         }
 
         /// <summary>True if an event of that type arrives within the time given.</summary>

@@ -45,7 +45,7 @@ namespace Zaltara.Server
                 NotifyBuddiesOfState(me, BuddyOnlineState.ONLINE);
         }
 
-        /// <summary>The error of a buddy request when the list is not initialised, or null.</summary>
+        /// <summary>True, after answering the error, when the sender has not initialised its buddy list.</summary>
         private bool BuddyListNotInited(Session s, Frame f)
         {
             if (!s.User.BuddyListInited)

@@ -21,8 +21,7 @@ namespace ZaltaraClient.Tests.Jobs
             ConfigData cfg = server.Config();
             audio?.Invoke(cfg.Audio);
             TestClient c = server.Login(name, cfg);
-            c.Sfs.Send(new JoinRoomRequest("Lobby"));
-            c.Wait(SOLLAVOEvent.ROOM_JOIN);
+            c.Join("Lobby");
             return c;
         }
 
@@ -132,8 +131,7 @@ namespace ZaltaraClient.Tests.Jobs
                 Assert.Equal(b.Sfs.MySelf.Id, StreamOf(a.Wait(SOLLAVOAudioEvent.STREAM_REMOVE)));
 
                 // So does logging out.
-                b.Sfs.Send(new JoinRoomRequest("Lobby"));
-                b.Wait(SOLLAVOEvent.ROOM_JOIN);
+                b.Join("Lobby");
                 b.Sfs.Send(new StartAudioStreamRequest());
                 Assert.Equal(b.Sfs.MySelf.Id, StreamOf(a.Wait(SOLLAVOAudioEvent.STREAM_ADD)));
                 int bob = b.Sfs.MySelf.Id;

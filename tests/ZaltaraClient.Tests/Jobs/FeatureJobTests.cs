@@ -21,12 +21,6 @@ namespace ZaltaraClient.Tests.Jobs
     /// <summary>Jobs J15-J23 and J25, each through ElneRen against the stand-in.</summary>
     public class FeatureJobTests
     {
-        private static Room Join(TestClient c, string room, bool asSpectator = false)
-        {
-            c.Sfs.Send(new JoinRoomRequest(room, asSpectator: asSpectator));
-            return (Room)c.Wait(SOLLAVOEvent.ROOM_JOIN).GetParam(EventParam.Room);
-        }
-
         private static short ErrorCode(TestClient c, string errorEvent)
         {
             return (short)c.Wait(errorEvent).GetParam(EventParam.ErrorCode);
@@ -80,9 +74,9 @@ namespace ZaltaraClient.Tests.Jobs
             using StandIn server = new StandIn();
             TestClient alice = server.Login("alice");
             TestClient bob = server.Login("bob");
-            Room game = Join(alice, "Game 1");
+            Room game = alice.Join("Game 1");
             Assert.True(alice.Sfs.MySelf.IsPlayerInRoom(game));
-            Room bobsGame = Join(bob, "Game 1", asSpectator: true);
+            Room bobsGame = bob.Join("Game 1", asSpectator: true);
             Assert.True(bob.Sfs.MySelf.IsSpectatorInRoom(bobsGame));
             User bobAtAlice = (User)alice.Wait(SOLLAVOEvent.USER_ENTER_ROOM).GetParam(EventParam.User);
             Assert.True(bobAtAlice.IsSpectatorInRoom(game));
@@ -140,8 +134,8 @@ namespace ZaltaraClient.Tests.Jobs
             using StandIn server = new StandIn(s => s.Admins.Add("alice"));
             TestClient alice = server.Login("alice");
             TestClient bob = server.Login("bob");
-            Room lobby = Join(alice, "Lobby");
-            Join(bob, "Lobby");
+            Room lobby = alice.Join("Lobby");
+            bob.Join("Lobby");
             User bobAtAlice = (User)alice.Wait(SOLLAVOEvent.USER_ENTER_ROOM).GetParam(EventParam.User);
             Assert.True(alice.Sfs.MySelf.IsAdmin);
 
@@ -178,7 +172,7 @@ namespace ZaltaraClient.Tests.Jobs
         {
             using StandIn server = new StandIn();
             TestClient c = server.Login("alice");
-            Room lobby = Join(c, "Lobby");
+            Room lobby = c.Join("Lobby");
 
             c.Sfs.Send(new ExtensionRequest("add", Obj("a", 2), lobby));
             ApiEvent e = c.Wait(SOLLAVOEvent.EXTENSION_RESPONSE);
@@ -199,8 +193,8 @@ namespace ZaltaraClient.Tests.Jobs
             using StandIn server = new StandIn(s => s.Moderators.Add("mod"));
             TestClient mod = server.Login("mod");
             TestClient bob = server.Login("bob");
-            Room lobby = Join(mod, "Lobby");
-            Join(bob, "Lobby");
+            Room lobby = mod.Join("Lobby");
+            bob.Join("Lobby");
             User bobAtMod = (User)mod.Wait(SOLLAVOEvent.USER_ENTER_ROOM).GetParam(EventParam.User);
 
             mod.Sfs.Send(new BanUsersFromRoomRequest(bobAtMod, lobby, "out", 5, TimeUnit.MINUTES));
@@ -215,7 +209,7 @@ namespace ZaltaraClient.Tests.Jobs
 
             mod.Sfs.Send(new UnbanUsersFromRoomRequest("bob", lobby));
             Sync(mod);
-            Assert.Equal("Lobby", Join(bob, "Lobby").Name);
+            Assert.Equal("Lobby", bob.Join("Lobby").Name);
             Assert.Equal("bob", ((User)mod.Wait(SOLLAVOEvent.USER_ENTER_ROOM).GetParam(EventParam.User)).Name);
         }
 
@@ -282,8 +276,8 @@ namespace ZaltaraClient.Tests.Jobs
             using StandIn server = new StandIn();
             TestClient alice = server.Login("alice");
             TestClient bob = server.Login("bob");
-            Join(alice, "Lobby");
-            Join(bob, "Lobby");
+            alice.Join("Lobby");
+            bob.Join("Lobby");
             User bobAtAlice = (User)alice.Wait(SOLLAVOEvent.USER_ENTER_ROOM).GetParam(EventParam.User);
 
             alice.Sfs.Send(new InviteUsersRequest(new List<User> { bobAtAlice }, 20, Obj("table", 4)));
@@ -319,8 +313,8 @@ namespace ZaltaraClient.Tests.Jobs
             using StandIn server = new StandIn();
             TestClient alice = server.Login("alice");
             TestClient bob = server.Login("bob");
-            MMORoom square = (MMORoom)Join(alice, "MMO Square");
-            MMORoom bobsSquare = (MMORoom)Join(bob, "MMO Square");
+            MMORoom square = (MMORoom)alice.Join("MMO Square");
+            MMORoom bobsSquare = (MMORoom)bob.Join("MMO Square");
 
             alice.Sfs.Send(new SetUserPositionRequest(new Vec3D(0, 0, 0)));
             ApiEvent e = alice.Wait(SOLLAVOEvent.PROXIMITY_LIST_UPDATE);

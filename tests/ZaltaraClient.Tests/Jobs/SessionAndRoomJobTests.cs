@@ -23,12 +23,6 @@ namespace ZaltaraClient.Tests.Jobs
         private static Room RoomOf(ApiEvent e) => (Room)e.GetParam(EventParam.Room);
         private static User UserOf(ApiEvent e) => (User)e.GetParam(EventParam.User);
 
-        private static Room Join(TestClient c, string room)
-        {
-            c.Sfs.Send(new JoinRoomRequest(room));
-            return RoomOf(c.Wait(SOLLAVOEvent.ROOM_JOIN));
-        }
-
         [Fact]
         public void J6_DisconnectAndKillConnectionRaiseConnectionLost()
         {
@@ -136,7 +130,7 @@ namespace ZaltaraClient.Tests.Jobs
             TestClient a = server.Login("a");
             TestClient b = server.Login("b");
 
-            Room lobby = Join(a, "Lobby");
+            Room lobby = a.Join("Lobby");
             Assert.True(lobby.IsJoined);
             Assert.Same(lobby, a.Sfs.LastJoinedRoom);
             // b is outside the room but subscribed to its group: it gets the count.
@@ -144,7 +138,7 @@ namespace ZaltaraClient.Tests.Jobs
             Assert.Equal(1, count.GetParam(EventParam.UserCount));
             Assert.Equal(1, b.Sfs.RoomManager.GetRoomByName("Lobby").UserCount);
 
-            Join(b, "Lobby");
+            b.Join("Lobby");
             ApiEvent enter = a.Wait(SOLLAVOEvent.USER_ENTER_ROOM);
             Assert.Equal("b", UserOf(enter).Name);
             Assert.NotNull(lobby.GetUserByName("b"));
@@ -158,7 +152,7 @@ namespace ZaltaraClient.Tests.Jobs
             Assert.Null(lobby.GetUserByName("b"));
 
             // A user lost: b drops while in the room.
-            Join(b, "Lobby");
+            b.Join("Lobby");
             a.Wait(SOLLAVOEvent.USER_ENTER_ROOM);
             b.Sfs.Disconnect();
             ApiEvent lost = a.Wait(SOLLAVOEvent.USER_EXIT_ROOM);
@@ -196,7 +190,7 @@ namespace ZaltaraClient.Tests.Jobs
             a.Sfs.Send(new CreateRoomRequest(new RoomSettings("Arena")));
             Assert.Equal((short)SOLLAVOErrorCode.ROOM_NAME_TAKEN, Code(a.Wait(SOLLAVOEvent.ROOM_CREATION_ERROR)));
 
-            Join(a, "Arena");
+            a.Join("Arena");
             a.Sfs.Send(new LeaveRoomRequest());
             Assert.Equal(mine.Id, RoomOf(b.Wait(SOLLAVOEvent.ROOM_REMOVE)).Id);
             Assert.Equal(mine.Id, RoomOf(a.Wait(SOLLAVOEvent.ROOM_REMOVE)).Id);
@@ -244,8 +238,8 @@ namespace ZaltaraClient.Tests.Jobs
             using StandIn server = new StandIn();
             TestClient a = server.Login("a");
             TestClient b = server.Login("b");
-            Join(a, "Lobby");
-            Join(b, "Lobby");
+            a.Join("Lobby");
+            b.Join("Lobby");
             a.Wait(SOLLAVOEvent.USER_ENTER_ROOM);
             TestClient[] both = { a, b };
 
@@ -270,8 +264,8 @@ namespace ZaltaraClient.Tests.Jobs
             using StandIn server = new StandIn();
             TestClient a = server.Login("a");
             TestClient b = server.Login("b");
-            Room lobby = Join(a, "Lobby");
-            Join(b, "Lobby");
+            Room lobby = a.Join("Lobby");
+            b.Join("Lobby");
             a.Wait(SOLLAVOEvent.USER_ENTER_ROOM);
 
             IRoomManager rooms = a.Sfs.RoomManager;

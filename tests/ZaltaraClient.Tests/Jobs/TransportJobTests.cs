@@ -110,8 +110,7 @@ namespace ZaltaraClient.Tests.Jobs
         {
             using StandIn server = new StandIn(s => s.ReconnectionSeconds = 3);
             TestClient c = server.Login("ron");
-            c.Sfs.Send(new JoinRoomRequest("Lobby"));
-            c.Wait(SOLLAVOEvent.ROOM_JOIN);
+            c.Join("Lobby");
 
             c.Sfs.KillConnection();
             c.Wait(SOLLAVOEvent.CONNECTION_RETRY);
