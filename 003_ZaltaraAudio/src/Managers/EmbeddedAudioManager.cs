@@ -30,11 +30,22 @@ namespace Zaltara.Audio.Managers
             // One chunk's worth of frames: 48000 Hz with 20 ms chunks gives 960 frames.
             playbackDevicePeriodSizeInFrames = playbackDeviceSampleRate * settings.ChunkSizeMillis / 1000;
 
+            InitEngine(audioProcessing, sollavo.Config.Audio.EnableNativeDebug);
+
+            if (log.IsDebugEnabled)
+                log.Debug("Embedded Audio Manager ready");
+        }
+
+        /// <summary>
+        /// Starts the native engine; the Godot hybrid manager captures through it too.
+        /// </summary>
+        internal static void InitEngine(AudioProcessing audioProcessing, bool enableNativeDebug)
+        {
             try
             {
                 // A missing native library is turned into an SOLLAVOException; a nonzero result means
                 // initialization failed.
-                var ret = AudioEngine.Init(audioProcessing, sollavo.Config.Audio.EnableNativeDebug);
+                var ret = AudioEngine.Init(audioProcessing, enableNativeDebug);
                 if (ret != 0)
                 {
                     throw new SOLLAVOException("Embedded AudioEngine library initialization failed");
@@ -44,9 +55,6 @@ namespace Zaltara.Audio.Managers
             {
                 throw new SOLLAVOException("Unable to load embedded AudioEngine library; dll/dylib/so file not found");
             }
-
-            if (log.IsDebugEnabled)
-                log.Debug("Embedded Audio Manager ready");
         }
 
         public override void Destroy()

@@ -1,11 +1,9 @@
-using System;
 using Zaltara.Audio.Embedded;
 using Zaltara.Audio.IO;
 using Zaltara.Client;
 using Zaltara.Client.Entities;
 using Zaltara.Client.Entities.Audio;
 using Zaltara.Client.Entities.Data;
-using Zaltara.Client.Exceptions;
 using Zaltara.Client.Logging;
 using Zaltara.Client.Util;
 
@@ -25,18 +23,7 @@ namespace Zaltara.Audio.Managers
         {
             log = ServiceProvider.GetLogger(GetType());
 
-            try
-            {
-                var ret = AudioEngine.Init(audioProcessing, config.EnableNativeDebug);
-                if (ret != 0)
-                {
-                    throw new SOLLAVOException("Embedded AudioEngine library initialization failed");
-                }
-            }
-            catch (DllNotFoundException)
-            {
-                throw new SOLLAVOException("Unable to load embedded AudioEngine library; dll/dylib/so file not found");
-            }
+            EmbeddedAudioManager.InitEngine(audioProcessing, config.EnableNativeDebug);
 
             if (log.IsDebugEnabled)
                 log.Debug("Godot Hybrid Audio Manager ready");
