@@ -490,9 +490,8 @@ public class ElneRen : IDispatchable
     [MemberNotNull(nameof(buddyManager))]
     private void ResetState()
     {
-        // Stops the monitor but keeps the reference, so EnableLagMonitor(true) after reset will
-        // not restart it.
         this.lagMonitor?.Stop();
+        this.lagMonitor = null;
 
         // Fresh managers rather than clearing, so references held by old callers no longer reflect
         // current state.

@@ -75,6 +75,17 @@ namespace ZaltaraClient.Tests.Jobs
             Assert.True(lag.Minimum >= 0);
             Assert.InRange(lag.Average, lag.Minimum, lag.Maximum);
 
+            // A logout stops the monitor; it can be enabled again after the next login.
+            c.Sfs.Send(new LogoutRequest());
+            c.Wait(SOLLAVOEvent.LOGOUT);
+            c.Sfs.Send(new LoginRequest("lag"));
+            c.Wait(SOLLAVOEvent.LOGIN);
+            while (c.Gets(SOLLAVOEvent.PING_PONG, 0))
+            {
+            }
+            c.Sfs.EnableLagMonitor(true, 1);
+            c.Wait(SOLLAVOEvent.PING_PONG);
+
             c.Sfs.EnableLagMonitor(false);
             Assert.Null(c.Sfs.LagMonitor);
         }
