@@ -235,7 +235,12 @@ namespace Zaltara.Server
 
             foreach (Session s in SessionsSnapshot())
             {
-                if (!s.EndedByServer && (now - s.LastActivity).TotalSeconds > Settings.IdleTimeoutSeconds)
+                if (s is BlueBoxSession && (now - s.LastActivity).TotalSeconds > BlueBoxSession.PollTimeoutSeconds)
+                {
+                    Log("tunnel session closed, its polls stopped");
+                    s.Close();
+                }
+                else if (!s.EndedByServer && (now - s.LastActivity).TotalSeconds > Settings.IdleTimeoutSeconds)
                 {
                     Log("idle session closed");
                     Disconnect(s);

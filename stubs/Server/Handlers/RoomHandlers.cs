@@ -171,7 +171,7 @@ namespace Zaltara.Server
                 u.Send(0, PushKeys.RoomLost, lost);
         }
 
-        /// <summary>The count push (1001) to the group's subscribers that are not inside the room.</summary>
+        /// <summary>The count push (1001) to the group's subscribers and the room's own users.</summary>
         private void PushUserCount(ZoneRoom room)
         {
             ISFSObject o = SOLLAVOObject.NewInstance();
@@ -179,7 +179,7 @@ namespace Zaltara.Server
             o.PutShort(PushKeys.USER_COUNT, (short)room.UserCount);
             o.PutShort(PushKeys.SPECTATOR_COUNT, (short)room.SpectatorCount);
 
-            foreach (ZoneUser u in Zone.Subscribers(room).Where(u => !room.Users.Contains(u)))
+            foreach (ZoneUser u in Zone.Subscribers(room).Union(room.Users))
                 u.Send(0, PushKeys.UserCountChange, o);
         }
 
@@ -399,7 +399,7 @@ namespace Zaltara.Server
             PushSwitch(room, BaseRequest.PlayerToSpectator, o);
         }
 
-        /// <summary>A spectator/player switch: the users inside get it, the group's other subscribers the new counts.</summary>
+        /// <summary>A spectator/player switch: the users inside get it, and with the group's subscribers the new counts.</summary>
         private void PushSwitch(ZoneRoom room, int action, ISFSObject o)
         {
             foreach (ZoneUser u in room.Users)

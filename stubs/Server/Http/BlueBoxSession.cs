@@ -5,10 +5,14 @@ namespace Zaltara.Server
 {
     /// <summary>
     /// A session over the HTTP tunnel: what the server writes waits here until the client's next
-    /// poll takes it. The client never says goodbye; the idle timeout ends a silent tunnel.
+    /// poll takes it. The client never says goodbye: it stops polling, and a session whose polls
+    /// have stopped for PollTimeoutSeconds is closed.
     /// </summary>
     internal sealed class BlueBoxSession : Session
     {
+        /// <summary>Twice the client's slowest polling rate (5 s between a reply and the next poll).</summary>
+        public static readonly int PollTimeoutSeconds = 10;
+
         private readonly MemoryStream written = new MemoryStream();
 
         public readonly string Id = Guid.NewGuid().ToString("N");

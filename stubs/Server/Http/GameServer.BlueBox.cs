@@ -41,6 +41,7 @@ namespace Zaltara.Server
                 return "data|" + TUNNEL_NULL;
             }
 
+            s.LastActivity = DateTime.UtcNow;
             byte[] pending = s.TakeWritten();
             return "poll|" + (pending.Length == 0 ? TUNNEL_NULL : Convert.ToBase64String(pending));
         }

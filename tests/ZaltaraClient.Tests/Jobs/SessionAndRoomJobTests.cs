@@ -278,6 +278,8 @@ namespace ZaltaraClient.Tests.Jobs
             Room lobby = a.Join("Lobby");
             b.Join("Lobby");
             a.Wait(SOLLAVOEvent.USER_ENTER_ROOM);
+            // The count push reaches the users inside the room too.
+            Assert.True(SpinWait.SpinUntil(() => lobby.UserCount == 2, TestClient.Timeout));
 
             IRoomManager rooms = a.Sfs.RoomManager;
             Assert.Same(lobby, rooms.GetRoomByName("Lobby"));
@@ -301,7 +303,7 @@ namespace ZaltaraClient.Tests.Jobs
             Assert.False(users.ContainsUserId(bOnA.Id));
             Assert.Equal(1, users.UserCount);
             Assert.Empty(rooms.GetUserRooms(bOnA));
-            Assert.Equal(1, lobby.UserCount);
+            Assert.True(SpinWait.SpinUntil(() => lobby.UserCount == 1, TestClient.Timeout));
         }
 
         [Fact]

@@ -4,6 +4,7 @@ using Xunit;
 using Zaltara.Client;
 using Zaltara.Client.BitSwarm;
 using Zaltara.Client.Core;
+using Zaltara.Client.Entities;
 using Zaltara.Client.Entities.Data;
 using Zaltara.Client.Requests;
 
@@ -64,6 +65,13 @@ namespace ZaltaraClient.Tests.Jobs
             TestClient c = server.Login("tina", cfg);
             Assert.Equal(ConnectionMode.HTTP, c.Sfs.BitSwarm.ConnectionMode);
             Assert.Equal("over http", Echo(c, "over http"));
+
+            // The tunnel client just stops polling; the server then drops it like a lost TCP client.
+            TestClient tom = server.Login("tom");
+            c.Join("Chat");
+            tom.Join("Chat");
+            c.Sfs.Disconnect();
+            Assert.Equal("tina", ((User)tom.Wait(SOLLAVOEvent.USER_EXIT_ROOM, TimeSpan.FromSeconds(20)).GetParam(EventParam.User)).Name);
         }
 
         [Fact]
