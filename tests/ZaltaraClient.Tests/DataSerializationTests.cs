@@ -86,7 +86,6 @@ namespace Zaltara.Client.Tests
             Assert.Equal(long.MinValue, arr.GetSOLLAVOObject(3).GetLong("l"));
 
             Vec3D pos = Vec3D.FromArray(back.GetData("pos"));
-            Assert.False(pos.IsFloat());
             Assert.Equal((1f, 2f, 3f), (pos.X, pos.Y, pos.Z));
         }
 

@@ -78,7 +78,6 @@ namespace Zaltara.Client.Tests
         public void UserArray_FillsMembers_PlayerIdPerRoom()
         {
             SOLLAVORoom room = SOLLAVORoom.FromSOLLAVOArray(Room(7, false));
-            SOLLAVORoom other = SOLLAVORoom.FromSOLLAVOArray(Room(9, false));
 
             ISFSArray a = SOLLAVOArray.NewInstance();
             a.AddInt(42);
@@ -88,16 +87,13 @@ namespace Zaltara.Client.Tests
             a.AddSOLLAVOArray(List(Var("score", VariableType.INT, new SOLLAVODataWrapper(SOLLAVODataType.INT, 12), true)));
             a.AddIntArray(new List<int> { 1, 2, 3 });
 
-            SOLLAVOUser user = SOLLAVOUser.FromSOLLAVOArray(a, room);
+            SOLLAVOUser user = SOLLAVOUser.FromSOLLAVOArray(a);
 
             Assert.Equal(42, user.Id);
             Assert.Equal("bob", user.Name);
             Assert.False(user.IsItMe);
             Assert.True(user.IsModerator);
             Assert.False(user.IsAdmin);
-            Assert.Equal(2, user.GetPlayerId(room));
-            Assert.True(user.IsPlayerInRoom(room));
-            Assert.Equal(0, user.GetPlayerId(other));
             Assert.Equal(12, user.GetVariable("score").IntValue);
             Assert.True(user.GetVariable("score").IsPrivate);
 

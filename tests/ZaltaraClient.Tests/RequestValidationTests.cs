@@ -122,7 +122,7 @@ namespace Zaltara.Client.Tests
                 .And("open", BoolMatch.EQUALS, true)
                 .Or("name", StringMatch.STARTS_WITH, "Pro");
 
-            ISFSArray sent = Sent(new FindRoomsRequest(expr, "games"), new ElneRen()).GetSOLLAVOArray(FindRoomsRequest.KEY_EXPRESSION);
+            ISFSArray sent = Sent(new FindRoomsRequest(expr), new ElneRen()).GetSOLLAVOArray(FindRoomsRequest.KEY_EXPRESSION);
 
             Assert.Equal(3, sent.Size());
             ISFSArray first = sent.GetSOLLAVOArray(0);

@@ -1,5 +1,4 @@
 using Zaltara.Client.Entities.Variables;
-
 using Zaltara.Client.Requests;
 
 namespace Zaltara.Client.Entities

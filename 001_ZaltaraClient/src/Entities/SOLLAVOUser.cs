@@ -31,19 +31,14 @@ namespace Zaltara.Client.Entities
         /// above 0 player, -1 spectator, 0 none), [4] variables SOLLAVO_ARRAY of user variable
         /// arrays (see SOLLAVOUserVariable.FromSOLLAVOArray), [5] AOI entry point (optional, MMO
         /// rooms only; read by the SetUserPosition handler through Vec3D.FromArray, not here).
-        /// The player id is stored only when a room is given.
+        /// The player id is not read here: the user manager sets it for the room.
         /// </summary>
-        public static SOLLAVOUser FromSOLLAVOArray(ISFSArray sfsa, Room? room = null)
+        public static SOLLAVOUser FromSOLLAVOArray(ISFSArray sfsa)
         {
             SOLLAVOUser user = new SOLLAVOUser(sfsa.GetInt(0), sfsa.GetShortString(1), false)
             {
                 PrivilegeId = sfsa.GetShort(2)
             };
-
-            if (room != null)
-            {
-                user.SetPlayerId(sfsa.GetShort(3), room);
-            }
 
             ISFSArray vars = sfsa.GetSOLLAVOArray(4);
             for (int i = 0; i < vars.Size(); i++)

@@ -21,17 +21,14 @@ namespace Zaltara.Client.Requests
         internal static readonly string KEY_MAXSPECTATORS = "ms";
         internal static readonly string KEY_ROOMVARS = "rv";
         internal static readonly string KEY_AUTOJOIN = "aj";
-        internal static readonly string KEY_ROOM_TO_LEAVE = "rl";
 
         private readonly RoomSettings settings;
         private readonly bool autoJoin;
-        private readonly Room roomToLeave;
 
-        public CreateRoomRequest(RoomSettings settings, bool autoJoin = false, Room roomToLeave = null) : base(BaseRequest.CreateRoom)
+        public CreateRoomRequest(RoomSettings settings, bool autoJoin = false) : base(BaseRequest.CreateRoom)
         {
             this.settings = settings;
             this.autoJoin = autoJoin;
-            this.roomToLeave = roomToLeave;
         }
 
         internal override void Validate(ElneRen sollavo)
@@ -51,11 +48,6 @@ namespace Zaltara.Client.Requests
             PutSettings(sfso, settings);
 
             sfso.PutBool(KEY_AUTOJOIN, autoJoin);
-
-            if (roomToLeave != null)
-            {
-                sfso.PutInt(KEY_ROOM_TO_LEAVE, roomToLeave.Id);
-            }
         }
 
         /// <summary>

@@ -15,32 +15,26 @@ namespace Zaltara.Client.Requests
         internal static readonly string KEY_ROOM_ID = "i";
         internal static readonly string KEY_ROOM_NAME = "n";
         internal static readonly string KEY_PASS = "p";
-        internal static readonly string KEY_ROOM_TO_LEAVE = "rl";
         internal static readonly string KEY_AS_SPECTATOR = "sp";
 
         private readonly int id = -1;
         private readonly string name;
         private readonly string pass;
-        private readonly Room roomToLeave;
         private readonly bool asSpectator;
 
-        /// <summary>
-        /// A null roomToLeave leaves no room.
-        /// </summary>
-        public JoinRoomRequest(int id, string pass = null, Room roomToLeave = null, bool asSpectator = false) : base(BaseRequest.JoinRoom)
+        public JoinRoomRequest(int id, string pass = null, bool asSpectator = false) : base(BaseRequest.JoinRoom)
         {
             this.id = id;
             this.pass = pass;
-            this.roomToLeave = roomToLeave;
             this.asSpectator = asSpectator;
         }
 
-        public JoinRoomRequest(string name, string pass = null, Room roomToLeave = null, bool asSpectator = false) : this(-1, pass, roomToLeave, asSpectator)
+        public JoinRoomRequest(string name, string pass = null, bool asSpectator = false) : this(-1, pass, asSpectator)
         {
             this.name = name;
         }
 
-        public JoinRoomRequest(Room room, string pass = null, Room roomToLeave = null, bool asSpectator = false) : this(room != null ? room.Id : -1, pass, roomToLeave, asSpectator)
+        public JoinRoomRequest(Room room, string pass = null, bool asSpectator = false) : this(room != null ? room.Id : -1, pass, asSpectator)
         {
         }
 
@@ -66,11 +60,6 @@ namespace Zaltara.Client.Requests
             if (pass != null && pass.Length > 0)
             {
                 sfso.PutString(KEY_PASS, pass);
-            }
-
-            if (roomToLeave != null)
-            {
-                sfso.PutInt(KEY_ROOM_TO_LEAVE, roomToLeave.Id);
             }
 
             sfso.PutBool(KEY_AS_SPECTATOR, asSpectator);

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Zaltara.Client.Entities;
 using Zaltara.Client.Entities.Match;
 using Zaltara.Client.Exceptions;
 
@@ -13,21 +12,17 @@ namespace Zaltara.Client.Requests
     {
         internal static readonly string KEY_MATCH_EXPRESSION = "me";
         internal static readonly string KEY_GROUP_LIST = "gl";
-        internal static readonly string KEY_ROOM_TO_LEAVE = "rl";
 
         private readonly MatchExpression matchExpression;
         private readonly IList<string> whereToSearch;
-        private readonly Room roomToLeave;
 
         /// <summary>
-        /// A null expression accepts any game room of the groups; a null roomToLeave leaves no
-        /// room.
+        /// A null expression accepts any game room of the groups.
         /// </summary>
-        public QuickJoinGameRequest(MatchExpression matchExpression, IList<string> whereToSearch, Room roomToLeave = null) : base(BaseRequest.QuickJoinGame)
+        public QuickJoinGameRequest(MatchExpression matchExpression, IList<string> whereToSearch) : base(BaseRequest.QuickJoinGame)
         {
             this.matchExpression = matchExpression;
             this.whereToSearch = whereToSearch;
-            this.roomToLeave = roomToLeave;
         }
 
         internal override void Validate(ElneRen sollavo)
@@ -45,11 +40,6 @@ namespace Zaltara.Client.Requests
             if (matchExpression != null)
             {
                 sfso.PutSOLLAVOArray(KEY_MATCH_EXPRESSION, matchExpression.ToSOLLAVOArray());
-            }
-
-            if (roomToLeave != null)
-            {
-                sfso.PutInt(KEY_ROOM_TO_LEAVE, roomToLeave.Id);
             }
         }
     }

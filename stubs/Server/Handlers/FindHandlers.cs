@@ -17,12 +17,7 @@ namespace Zaltara.Server
         private void OnFindRooms(Session s, Frame f)
         {
             ISFSArray expr = f.Params.GetSOLLAVOArray(FindRoomsRequest.KEY_EXPRESSION);
-            string group = f.Params.GetString(FindRoomsRequest.KEY_GROUP);
-            int limit = f.Params.GetInt(FindRoomsRequest.KEY_LIMIT) ?? int.MaxValue;
-
-            IEnumerable<ZoneRoom> found = Zone.Rooms.Values
-                .Where(r => (group == null || r.GroupId == group) && Matches(expr, r.Variables))
-                .Take(limit);
+            IEnumerable<ZoneRoom> found = Zone.Rooms.Values.Where(r => Matches(expr, r.Variables));
 
             ISFSObject o = SOLLAVOObject.NewInstance();
             o.PutSOLLAVOArray(FindRoomsRequest.KEY_FILTERED_ROOMS, RoomList(found));
@@ -32,15 +27,11 @@ namespace Zaltara.Server
         private void OnFindUsers(Session s, Frame f)
         {
             ISFSArray expr = f.Params.GetSOLLAVOArray(FindUsersRequest.KEY_EXPRESSION);
-            ZoneRoom room = Zone.RoomById(f.Params.GetInt(FindUsersRequest.KEY_ROOM) ?? -1);
-            int limit = f.Params.GetInt(FindUsersRequest.KEY_LIMIT) ?? int.MaxValue;
-
-            IEnumerable<ZoneUser> found = (room != null ? room.Users : (IEnumerable<ZoneUser>)Zone.Users.Values)
-                .Where(u => u.DroppedAt == null && Matches(expr, u.Variables.Where(v => !IsFlagSet(v.Value, 3)).ToDictionary(v => v.Key, v => v.Value)))
-                .Take(limit);
+            IEnumerable<ZoneUser> found = Zone.Users.Values
+                .Where(u => u.DroppedAt == null && Matches(expr, u.Variables.Where(v => !IsFlagSet(v.Value, 3)).ToDictionary(v => v.Key, v => v.Value)));
 
             ISFSObject o = SOLLAVOObject.NewInstance();
-            o.PutSOLLAVOArray(FindUsersRequest.KEY_FILTERED_USERS, UserList(found, room, s.User));
+            o.PutSOLLAVOArray(FindUsersRequest.KEY_FILTERED_USERS, UserList(found, null, s.User));
             Reply(s, f, BaseRequest.FindUsers, o);
         }
 

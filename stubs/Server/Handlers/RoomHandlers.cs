@@ -44,7 +44,6 @@ namespace Zaltara.Server
                 return;
             }
 
-            LeaveRoomToLeave(s.User, p.GetInt(JoinRoomRequest.KEY_ROOM_TO_LEAVE));
             JoinRoom(s.User, room, p.GetBool(JoinRoomRequest.KEY_AS_SPECTATOR) == true, f);
         }
 
@@ -65,15 +64,6 @@ namespace Zaltara.Server
 
             bool full = asSpectator && room.IsGame ? room.SpectatorCount >= room.MaxSpectators : room.UserCount >= room.MaxUsers;
             return full ? Error(SOLLAVOErrorCode.ROOM_FULL, room.Name) : null;
-        }
-
-        /// <summary>The optional "room to leave" of a join or create request.</summary>
-        private void LeaveRoomToLeave(ZoneUser user, int? roomId)
-        {
-            ZoneRoom toLeave = roomId != null ? Zone.RoomById(roomId.Value) : null;
-
-            if (toLeave != null && user.Rooms.Contains(toLeave))
-                LeaveRoom(user, toLeave, true);
         }
 
         /// <summary>
@@ -204,10 +194,7 @@ namespace Zaltara.Server
             Reply(s, f, BaseRequest.CreateRoom, o);
 
             if (p.GetBool(CreateRoomRequest.KEY_AUTOJOIN) == true)
-            {
-                LeaveRoomToLeave(s.User, p.GetInt(CreateRoomRequest.KEY_ROOM_TO_LEAVE));
                 JoinRoom(s.User, room, false);
-            }
         }
 
         /// <summary>Adds a room made from create-room settings, owned by the user; the group's other subscribers get it.</summary>
@@ -425,7 +412,6 @@ namespace Zaltara.Server
                 return;
             }
 
-            LeaveRoomToLeave(s.User, f.Params.GetInt(QuickJoinGameRequest.KEY_ROOM_TO_LEAVE));
             JoinRoom(s.User, room, false);
         }
 

@@ -18,6 +18,6 @@ namespace Zaltara.Client.BitSwarm.IO
         void Write(byte[] data, TransportType txType);
         SocketState SocketState { get; }
         void Init(object parameters);
-        void Destroy(object parameters = null);
+        void Destroy(object parameters);
     }
 }

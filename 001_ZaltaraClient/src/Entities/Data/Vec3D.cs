@@ -5,7 +5,7 @@ namespace Zaltara.Client.Entities.Data
 {
     /// <summary>
     /// A map position, sent as an INT_ARRAY or a FLOAT_ARRAY of three values. The components are
-    /// kept as floats; IsFloat tells which of the two array types the position travels as.
+    /// kept as floats, with the array type the position travels as.
     /// </summary>
     public class Vec3D
     {
@@ -49,11 +49,6 @@ namespace Zaltara.Client.Entities.Data
         public float X { get => px; }
         public float Y { get => py; }
         public float Z { get => pz; }
-
-        public bool IsFloat()
-        {
-            return useFloat;
-        }
 
         /// <summary>
         /// The FromArray counterpart: a FLOAT_ARRAY or INT_ARRAY wrapper for ISFSObject.Put or
