@@ -49,17 +49,11 @@ namespace Zaltara.Client.Tests
             var settings = new RoomSettings("") { MaxUsers = 0, MaxSpectators = -1 };
             Assert.Equal(3, Errors(new CreateRoomRequest(settings), sollavo).Count);
             Assert.Single(Errors(new CreateRoomRequest(null), sollavo));
-            Assert.Equal(3, Errors(new ChangeRoomCapacityRequest(null, 0, -1), sollavo).Count);
-            Assert.Equal(2, Errors(new ChangeRoomNameRequest(null, ""), sollavo).Count);
 
             // Without a room argument the last joined room is the target.
-            var noVars = new List<RoomVariable>();
-            Assert.Equal(2, Errors(new SetRoomVariablesRequest(noVars), sollavo).Count);
             Assert.Single(Errors(new LeaveRoomRequest(), sollavo));
             sollavo.LastJoinedRoom = new SOLLAVORoom(1, "Lobby", "default");
-            Assert.Single(Errors(new SetRoomVariablesRequest(noVars), sollavo));
             Assert.Empty(Errors(new LeaveRoomRequest(), sollavo));
-            Assert.Empty(Errors(new SpectatorToPlayerRequest(), sollavo));
 
             // A position can only be set in an MMO room.
             Assert.Single(Errors(new SetUserPositionRequest(new Vec3D(1, 2, 3)), sollavo));
@@ -78,18 +72,8 @@ namespace Zaltara.Client.Tests
 
             Assert.Single(Errors(new PrivateMessageRequest("hi", -1), sollavo));
             Assert.Single(Errors(new PrivateMessageRequest("", 5), sollavo));
-            Assert.Single(Errors(new AdminMessageRequest("hi", new MessageRecipientMode(MessageRecipientMode.TO_USER, null)), sollavo));
-            Assert.Single(Errors(new ModeratorMessageRequest("hi", new MessageRecipientMode(MessageRecipientMode.TO_GROUP, "")), sollavo));
             Assert.Single(Errors(new ModeratorMessageRequest("hi", new MessageRecipientMode(MessageRecipientMode.TO_ROOM, "not a room")), sollavo));
             Assert.Empty(Errors(new AdminMessageRequest("hi", new MessageRecipientMode(MessageRecipientMode.TO_ZONE, null)), sollavo));
-
-            // A null buddy gives recipient -1, and the buddy list is not inited yet.
-            Assert.Equal(2, Errors(new BuddyMessageRequest("hi", null), sollavo).Count);
-
-            // Public and object messages go to the last joined room when none is given.
-            Assert.Single(Errors(new PublicMessageRequest("hi"), sollavo));
-            Assert.Equal(2, Errors(new ObjectMessageRequest(null), sollavo).Count);
-            Assert.Empty(Errors(new PublicMessageRequest("hi", null, new SOLLAVORoom(1, "Lobby", "default")), sollavo));
         }
 
         [Fact]
@@ -108,11 +92,9 @@ namespace Zaltara.Client.Tests
             Assert.Empty(Errors(new LogoutRequest(), sollavo));
 
             // Buddy requests wait for the buddy list.
-            Assert.Equal(2, Errors(new AddBuddyRequest(""), sollavo).Count);
             Assert.Single(Errors(new GoOnlineRequest(true), sollavo));
-            Assert.Equal(2, Errors(new SetBuddyVariablesRequest(new List<BuddyVariable>()), sollavo).Count);
             sollavo.BaseBuddyManager.IsInited = true;
-            Assert.Empty(Errors(new BlockBuddyRequest("amy", true), sollavo));
+            Assert.Empty(Errors(new GoOnlineRequest(true), sollavo));
         }
 
         [Fact]

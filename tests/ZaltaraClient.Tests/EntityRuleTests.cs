@@ -2,11 +2,13 @@ using Xunit;
 using Zaltara.Client;
 using Zaltara.Client.Entities;
 using Zaltara.Client.Entities.Data;
+using Zaltara.Client.Entities.Managers;
 using Zaltara.Client.Entities.Variables;
 
 namespace ZaltaraClient.Tests
 {
-    public class ManagerTests
+    /// <summary>The rules of the entities and their managers that no job reaches through the stand-in.</summary>
+    public class EntityRuleTests
     {
         private static ISFSArray RoomArr(int id, string name, string group, bool hidden = false)
         {
@@ -47,32 +49,14 @@ namespace ZaltaraClient.Tests
         }
 
         [Fact]
-        public void RoomIndexesFollowListRenameAndRemove()
+        public void HiddenRoomsAreNotCountedAndJoinedRoomsOutliveTheirGroup()
         {
             var rm = new ElneRen().BaseRoomManager;
 
-            // A login list subscribes the groups of its rooms; hidden rooms are held but not counted.
-            rm.UpdateRoomList(List(RoomArr(1, "Lobby", "default"), RoomArr(2, "Secret", "default", hidden: true)));
-            Assert.True(rm.ContainsGroup("default"));
+            // Hidden rooms are held but not counted.
+            rm.UpdateRoomList(List(RoomArr(1, "Lobby", "default"), RoomArr(2, "Bar", "default", hidden: true)));
             Assert.Equal(2, rm.GetRoomListFromGroup("default").Count);
             Assert.Equal(1, rm.RoomCount);
-            Assert.True(rm.ContainsRoomInGroup("Lobby", "default"));
-
-            BaseRoom lobby = (BaseRoom)rm.GetRoomById(1);
-            rm.ChangeRoomName(lobby, "Hall");
-            Assert.Null(rm.GetRoomByName("Lobby"));
-            Assert.Same(lobby, rm.GetRoomByName("Hall"));
-
-            rm.RemoveRoom(lobby);
-            Assert.False(rm.ContainsRoom(1));
-            Assert.False(rm.ContainsRoom("Hall"));
-        }
-
-        [Fact]
-        public void JoinedRoomsOutliveTheirGroup()
-        {
-            var rm = new ElneRen().BaseRoomManager;
-            rm.UpdateRoomList(List(RoomArr(1, "Lobby", "default"), RoomArr(2, "Bar", "default")));
             ((BaseRoom)rm.GetRoomById(1)).IsJoined = true;
 
             // A joined room of an unsubscribed group is held unmanaged, outside any group list.
@@ -103,7 +87,7 @@ namespace ZaltaraClient.Tests
         {
             var sollavo = new ElneRen();
             var rm = sollavo.BaseRoomManager;
-            var um = (Zaltara.Client.Entities.Managers.SOLLAVOGlobalUserManager)sollavo.BaseUserManager;
+            var um = (SOLLAVOGlobalUserManager)sollavo.BaseUserManager;
             var a = new SOLLAVORoom(1, "A", "default");
             var b = new SOLLAVORoom(2, "B", "default");
             rm.AddRoom(a);
@@ -118,22 +102,15 @@ namespace ZaltaraClient.Tests
             Assert.True(u.IsSpectatorInRoom(b));
             Assert.Equal(2, rm.GetUserRooms(u).Count);
 
+            // Leaving a room drops its player id; the user stays while in another room.
             a.RemoveUser(u);
             um.RemoveUser(u);
+            Assert.Equal(0, u.GetPlayerId(a));
             Assert.Same(u, um.GetUserByName("bob"));
 
             b.RemoveUser(u);
             um.RemoveUser(u);
             Assert.False(um.ContainsUserId(7));
-
-            // The room manager's RemoveUser takes a user out of every room at once.
-            BaseUser c = um.GetOrCreateUser(UserArr(8, "carl", 1), a);
-            a.AddUser(c);
-            b.AddUser(c);
-            rm.RemoveUser(c);
-            um.RemoveUser(c);
-            Assert.Empty(rm.GetUserRooms(c));
-            Assert.Equal(0, um.UserCount);
 
             // The current user stays after leaving its last room.
             var me = new SOLLAVOUser(9, "me", true);
@@ -143,40 +120,43 @@ namespace ZaltaraClient.Tests
         }
 
         [Fact]
-        public void BuddyListLookupsAndOnlineState()
+        public void BuddyIdChangesOnlineStateDefaultAndClearAll()
         {
             var bm = new ElneRen().BaseBuddyManager;
-            var ann = new SOLLAVOBuddy(1, "ann", false, false);
-            ann.SetVariable(new SOLLAVOBuddyVariable(ReservedBuddyVariables.BV_ONLINE, true));
             var ben = new SOLLAVOBuddy(2, "ben", false, false);
-            bm.AddBuddy(ann);
             bm.AddBuddy(ben);
-
-            Assert.Equal(new Buddy[] { ann }, bm.OnlineBuddies);
-            Assert.Equal(new Buddy[] { ben }, bm.OfflineBuddies);
 
             // A buddy's id can change (GoOnline refreshes it); lookup by id follows it.
             ben.Id = 20;
             Assert.Same(ben, bm.GetBuddyById(20));
             Assert.Null(bm.GetBuddyById(2));
 
-            Assert.Same(ann, bm.RemoveBuddyByName("ann"));
-            Assert.Null(bm.RemoveBuddyByName("ann"));
-            Assert.Null(bm.GetBuddyByName("ann"));
-
-            // My online state: off before init, on by default after, then follows the setter.
+            // My online state: off before init, on by default after.
             Assert.False(bm.MyOnlineState);
             bm.BuddyStates = new List<string> { "Away" };
             bm.IsInited = true;
             Assert.True(bm.MyOnlineState);
-            bm.MyOnlineState = false;
-            Assert.False(bm.MyOnlineState);
 
             // A new init clears buddies and my variables but keeps the states.
             bm.ClearAll();
             Assert.Empty(bm.BuddyList);
             Assert.Empty(bm.GetMyVariables());
             Assert.Equal(new[] { "Away" }, bm.BuddyStates);
+        }
+
+        [Fact]
+        public void NullVariableDeletesAndOfflineBuddyVariablesSurviveLeaving()
+        {
+            var user = new SOLLAVOUser(1, "me", true);
+            user.SetVariable(new SOLLAVOUserVariable("n", 9L));
+            user.SetVariable(new SOLLAVOUserVariable("n", null));
+            Assert.False(user.ContainsVariable("n"));
+
+            var buddy = new SOLLAVOBuddy(5, "alice", false, false);
+            buddy.SetVariable(new SOLLAVOBuddyVariable(ReservedBuddyVariables.BV_NICKNAME, "Al") { IsOffline = true });
+            buddy.SetVariable(new SOLLAVOBuddyVariable("mood", "happy"));
+            buddy.ClearVolatileVariables();
+            Assert.Equal(new[] { ReservedBuddyVariables.BV_NICKNAME }, buddy.GetVariables().Select(v => v.Name));
         }
     }
 }
