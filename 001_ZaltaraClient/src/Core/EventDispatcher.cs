@@ -113,7 +113,8 @@ namespace Zaltara.Client.Core
         public void RemoveAllEventListeners()
         {
             // Later AddEventListener calls recreate lists as needed.
-            listeners.Clear();
+            lock (syncLock)
+                listeners.Clear();
         }
     }
 }

@@ -266,12 +266,14 @@ namespace Zaltara.Client.Util
 
 		public void Get(byte[] bytes)
 		{
-			byteStream.Read(bytes, 0, bytes.Length);
+			Get(bytes, 0, bytes.Length);
 		}
 
 		public void Get(byte[] bytes, int offset, int length)
 		{
-			byteStream.Read(bytes, offset, length);
+			// Fewer bytes than asked for means the end was reached, as for Get().
+			if (byteStream.Read(bytes, offset, length) < length)
+				throw new EndOfStreamException();
 		}
 
 		public bool GetBool()
