@@ -629,6 +629,8 @@ public class ElneRen : IDispatchable
         catch (Exception ex)
         {
             this.log.Exception(LogLevel.WARN, ex.Message, ex);
+            // So must a join that failed to be sent.
+            if (request is JoinRoomRequest) this.isJoining = false;
         }
     }
     

@@ -65,6 +65,8 @@ namespace Zaltara.Client.Tests
             Assert.Equal(obj.GetText("t"), back.GetText("t"));
             Assert.Equal(new SOLLAVOVector2(1, 2), back.GetVector2("v2"));
             Assert.Equal(new SOLLAVOVector3(1, 2, 3), back.GetVector3("v3"));
+            // Equal vectors hash alike, negative zero included.
+            Assert.Contains(new SOLLAVOVector2(-0f, 2), new HashSet<SOLLAVOVector2> { new SOLLAVOVector2(0, 2) });
             Assert.Equal(new[] { true, false }, back.GetBoolArray("ba"));
             Assert.Equal(new byte[] { 0, 255, 7 }, back.GetByteArray("by"));
             Assert.Equal(new short[] { -1, 2 }, back.GetShortArray("sa"));

@@ -102,8 +102,8 @@ internal class BitSwarmClient : IBitSwarmClient, IDispatchable
         }
         else
         {
-            if (connMode == ConnectionMode.SOCKET)      tcpClient?.Destroy();
-            else if (connMode == ConnectionMode.WEBSOCKET) wsClient?.Destroy();
+            if (connMode == ConnectionMode.SOCKET)      { tcpClient?.Destroy(); tcpClient = null; }
+            else if (connMode == ConnectionMode.WEBSOCKET) { wsClient?.Destroy(); wsClient = null; }
 
             var args = new Dictionary<string, object>
             {

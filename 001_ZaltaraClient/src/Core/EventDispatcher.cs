@@ -94,6 +94,11 @@ namespace Zaltara.Client.Core
             // Set the event target
             evt.Target = this.target;
 
+            // Listeners added or removed meanwhile, by a listener or another thread, change the
+            // list and not this copy.
+            lock (syncLock)
+                functionList = new List<EventListenerDelegate>(functionList);
+
             // Call all listeners
             try
             {

@@ -316,8 +316,10 @@ namespace ZaltaraClient.Tests.Jobs
 
             c.Sfs.Send(new LoginRequest("c"));
             c.Wait(SOLLAVOEvent.LOGIN);
-            // A join that fails its validation is never sent, and does not hold up the next one.
+            // A join that fails its validation or cannot be sent (a name over the 65535-byte
+            // string limit) does not hold up the next one.
             c.Sfs.Send(new JoinRoomRequest(-1));
+            c.Sfs.Send(new JoinRoomRequest(new string('r', 70000)));
             // The stand-in handles frames under its zone lock: holding it keeps the first join
             // under way while the second is sent.
             object zone = typeof(GameServer).GetField("Zone", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server.Server);

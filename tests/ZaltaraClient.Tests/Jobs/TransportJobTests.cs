@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using Xunit;
 using Zaltara.Client;
 using Zaltara.Client.BitSwarm;
@@ -7,6 +8,7 @@ using Zaltara.Client.Core;
 using Zaltara.Client.Entities;
 using Zaltara.Client.Entities.Data;
 using Zaltara.Client.Requests;
+using Zaltara.Client.Util;
 
 namespace ZaltaraClient.Tests.Jobs
 {
@@ -51,6 +53,9 @@ namespace ZaltaraClient.Tests.Jobs
             TestClient c = server.Login("wendy", cfg);
             Assert.Equal(ConnectionMode.WEBSOCKET, c.Sfs.BitSwarm.ConnectionMode);
             Assert.Equal("over ws", Echo(c, "over ws"));
+
+            // The open WebSocket refuses a second connect to its caller.
+            Assert.Throws<InvalidOperationException>(() => c.Sfs.BitSwarm.SocketClient.Connect(cfg.Host, cfg.HttpPort));
         }
 
         [Fact]
@@ -72,6 +77,26 @@ namespace ZaltaraClient.Tests.Jobs
             tom.Join("Chat");
             c.Sfs.Disconnect();
             Assert.Equal("tina", ((User)tom.Wait(SOLLAVOEvent.USER_EXIT_ROOM, TimeSpan.FromSeconds(20)).GetParam(EventParam.User)).Name);
+
+            // A tunnel whose server goes away is lost at its next poll.
+            TestClient tia = server.Login("tia", cfg);
+            server.Server.Dispose();
+            tia.Wait(SOLLAVOEvent.CONNECTION_LOST);
+
+            // A reply that is not the tunnel's, such as an error page, fails the connection.
+            TcpListener page = new TcpListener(IPAddress.Loopback, 0);
+            page.Start();
+            Task.Run(() =>
+            {
+                using TcpClient s = page.AcceptTcpClient();
+                s.GetStream().Read(new byte[8192]);
+                s.GetStream().Write(Encoding.ASCII.GetBytes("HTTP/1.1 500 Internal Server Error\r\nContent-Length: 5\r\nConnection: close\r\n\r\nerror"));
+            });
+            cfg.HttpPort = ((IPEndPoint)page.LocalEndpoint).Port;
+            TestClient e = new TestClient();
+            e.Sfs.Connect(cfg);
+            Assert.False((bool)e.Wait(SOLLAVOEvent.CONNECTION).GetParam(EventParam.Success));
+            page.Stop();
         }
 
         [Fact]
@@ -132,6 +157,21 @@ namespace ZaltaraClient.Tests.Jobs
             server.Server.Dispose();
             c.Wait(SOLLAVOEvent.CONNECTION_LOST);
             Assert.False(c.Gets(SOLLAVOEvent.CONNECTION_RESUME, 0));
+
+            // A server that no longer knows the session refuses the retry; the client may then
+            // connect anew.
+            using StandIn first = new StandIn(s => s.ReconnectionSeconds = 3);
+            TestClient d = first.Login("dan");
+            int port = first.Settings.TcpPort;
+            d.Sfs.KillConnection();
+            d.Wait(SOLLAVOEvent.CONNECTION_RETRY);
+            first.Server.Dispose();
+            using StandIn restarted = new StandIn(s => { s.TcpPort = port; s.ReconnectionSeconds = 3; });
+            Assert.Equal(ClientDisconnectionReason.RECONNECTION_FAILURE, d.Wait(SOLLAVOEvent.CONNECTION_LOST).GetParam(EventParam.DisconnectionReason));
+            // The client clears its session half a second after the loss.
+            Thread.Sleep(1000);
+            d.Sfs.Connect(restarted.Config());
+            Assert.True(SpinWait.SpinUntil(() => d.Sfs.IsConnected, TestClient.Timeout));
         }
     }
 }

@@ -49,17 +49,17 @@ namespace Zaltara.Client.BitSwarm.IO
 		 */
 		public override void Connect(string host, int port, int timeoutMillis)
 		{			
-			ConnectSocket(host, port, timeoutMillis);
-		}
-
-		private async void ConnectSocket(string host, int port, int timeoutMillis)
-		{
-			
+			// Checked here, before the async part, so the exception reaches the caller.
 			if(socketState != SocketState.Disconnected)
 				throw new InvalidOperationException("Cannot connect now, current state is: " + socketState);
 			
 			socketState = SocketState.Connecting;
 
+			ConnectSocket(host, port, timeoutMillis);
+		}
+
+		private async void ConnectSocket(string host, int port, int timeoutMillis)
+		{
 			using var cts = new CancellationTokenSource(timeoutMillis > 0 ? timeoutMillis : Timeout.Infinite);
 
 			try
@@ -76,6 +76,10 @@ namespace Zaltara.Client.BitSwarm.IO
 					await tcpSocket.ConnectAsync(host, port, cts.Token);
 
 					socketState = SocketState.Connected;
+
+					// Drops an end marker left by an earlier connection whose write loop had
+					// already exited, so the new write loop does not stop at once.
+					while (outPacketQ.TryTake(out _)) { }
 
 					var threadRead = new Thread(ReadLoop);
 					threadRead.Start();
@@ -125,10 +129,13 @@ namespace Zaltara.Client.BitSwarm.IO
 		/** Can throw exceptions if called directly */
 		public override void Disconnect (string reason, string errMessage)
 		{
-			if(socketState == SocketState.Disconnected)
-				throw new InvalidOperationException("TCP connection is already closed");
-			
-			CloseSocket();
+			lock (outPacketQ)
+			{
+				if(socketState == SocketState.Disconnected)
+					throw new InvalidOperationException("TCP connection is already closed");
+				
+				CloseSocket();
+			}
 			
 			var evtParams = new Dictionary<string, object>() { { EventParam.DisconnectionReason, reason } };
 			if(errMessage != null)
@@ -183,14 +190,18 @@ namespace Zaltara.Client.BitSwarm.IO
 				} 
 				catch(Exception e)
 				{
-					// socketState can only be destroyed by close() calling Destroy().
-					if(socketState != SocketState.Disconnected)
+					// socketState can only be destroyed by close() calling Destroy(). Under the
+					// lock only the first of the two loops to fail calls Disconnect.
+					lock (outPacketQ)
 					{
-						log.Warn("TCP Read Error: {0}, State: {1}", e.Message, socketState);
-						Disconnect(ClientDisconnectionReason.UNKNOWN, e.Message);
+						if(socketState != SocketState.Disconnected)
+						{
+							log.Warn("TCP Read Error: {0}, State: {1}", e.Message, socketState);
+							Disconnect(ClientDisconnectionReason.UNKNOWN, e.Message);
+						}
+						else if (log.IsDebugEnabled)
+							log.Debug("TCP read interrupted by local socket close: {0}", e.Message);
 					}
-					else if (log.IsDebugEnabled)
-						log.Debug("TCP read interrupted by local socket close: {0}", e.Message);
 				}
 			}
 
@@ -215,9 +226,12 @@ namespace Zaltara.Client.BitSwarm.IO
 				{
 					log.Warn("TCP Write Error: {0}, State: {1}", e.Message, socketState);
 
-					if (socketState != SocketState.Disconnected)
+					lock (outPacketQ)
 					{
-						Disconnect(ClientDisconnectionReason.UNKNOWN, e.Message);
+						if (socketState != SocketState.Disconnected)
+						{
+							Disconnect(ClientDisconnectionReason.UNKNOWN, e.Message);
+						}
 					}
 				}
 

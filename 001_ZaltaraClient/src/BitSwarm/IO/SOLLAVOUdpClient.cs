@@ -109,6 +109,10 @@ namespace Zaltara.Client.BitSwarm.IO
 			{
 				// Report error
 				log.Exception(LogLevel.WARN, "I/O Error while initializing UDP", sockEx);
+
+				CloseSocketAndCleanUp();
+				var ie = new BitSwarmEvent(BitSwarmEvent.UDP_CONNECT, new Dictionary<string, object>() { { EventParam.Success, false } });
+				bitSwarm.Dispatcher.DispatchEvent(ie);
 			}
 		}
 
@@ -264,7 +268,8 @@ namespace Zaltara.Client.BitSwarm.IO
 			} 
 			else 
 			{
-				socketState = SocketState.Disconnected;
+				// Also ends the read and write threads.
+				CloseSocketAndCleanUp();
 				connectionAttemptCount = 0;
 				
 				var ie = new BitSwarmEvent(BitSwarmEvent.UDP_CONNECT, new Dictionary<string, object>() { { EventParam.Success, false } });

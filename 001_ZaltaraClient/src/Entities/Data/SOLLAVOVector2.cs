@@ -288,9 +288,9 @@ namespace Zaltara.Client.Entities.Data
 
         public override int GetHashCode()
         {
-            // The hash follows the formatted components, so it changes if X or Y is set. Don't
-            // mutate a vector used as a dictionary key.
-            return ToString().GetHashCode();
+            // The hash follows the components, so it changes if X or Y is set. Don't mutate a
+            // vector used as a dictionary key. Both zeros hash alike, as they compare equal.
+            return HashCode.Combine(x, y);
         }
 
         public override string ToString()

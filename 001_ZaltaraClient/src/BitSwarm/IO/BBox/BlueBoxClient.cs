@@ -219,7 +219,9 @@ namespace Zaltara.Client.BitSwarm.IO.BBox
                 // Split response
                 string[] resTokens = response.Split(SEP, StringSplitOptions.None);
 
-                if (resTokens.Length < 2) return;
+                // A reply without the separator, such as an error page, fails the request.
+                if (resTokens.Length < 2)
+                    throw new AggregateException(new HttpRequestException("Invalid BlueBox response: " + response));
 
                 String cmd = resTokens[0];
                 String dataT = resTokens[1];
@@ -282,8 +284,10 @@ namespace Zaltara.Client.BitSwarm.IO.BBox
             {
                 bool isConnecting = socketState == SocketState.Connecting;
 
-                // reset the state
-                socketState = SocketState.Disconnected;
+                // Reset the state of a connection attempt; a lost session is reset by OnHttpError,
+                // which reports it only while still connected.
+                if (isConnecting)
+                    socketState = SocketState.Disconnected;
 
                 if (bitSwarm.ConfigData.BlueBox.Debug)
                     log.Exception(LogLevel.WARN, "Error sending BlueBox request", ae);
@@ -329,6 +333,10 @@ namespace Zaltara.Client.BitSwarm.IO.BBox
         {
             if (DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() > lastPollingTime + POLLING_TIMEOUT)
             {
+                // The client is disconnected and stops polling, so a later loss is not reported again.
+                socketState = SocketState.Disconnected;
+                pollNextTask?.Dispose();
+
                 var args = new Dictionary<string, object>
                 {
                     { EventParam.DisconnectionReason, ClientDisconnectionReason.UNKNOWN }

@@ -42,17 +42,18 @@ namespace Zaltara.Client.BitSwarm.IO.WebSocket
 
         public override void Connect(string host, int port, int timeoutMillis)
         {
-            this.ConnectSocket(host, port, timeoutMillis);
-        }
-
-        private async void ConnectSocket(string host, int port, int timeoutMillis)
-        {
+            // Checked here, before the async part, so the exception reaches the caller.
             if (socketState != SocketState.Disconnected)
             {
                 throw new InvalidOperationException("Cannot connect now, current state is: " + this.socketState.ToString());
             }
             socketState = SocketState.Connecting;
 
+            this.ConnectSocket(host, port, timeoutMillis);
+        }
+
+        private async void ConnectSocket(string host, int port, int timeoutMillis)
+        {
             CancellationTokenSource cts = timeoutMillis > 0 ? new CancellationTokenSource(timeoutMillis) : new CancellationTokenSource();
 
             try
@@ -151,7 +152,15 @@ namespace Zaltara.Client.BitSwarm.IO.WebSocket
             // Close the WebSocket
             if (this.webSocket != null && this.webSocket.State == WebSocketState.Open)
             {
-                await this.webSocket.CloseAsync(WebSocketCloseStatus.NormalClosure, string.Empty, CancellationToken.None);
+                try
+                {
+                    await this.webSocket.CloseAsync(WebSocketCloseStatus.NormalClosure, string.Empty, CancellationToken.None);
+                }
+                catch (Exception e)
+                {
+                    // The peer dropped the connection during the close; the read loop reports it.
+                    log.Warn("WebSocket close error: {0}", e.Message);
+                }
             }
         }
 
