@@ -181,6 +181,9 @@ namespace Zaltara.Audio.Embedded
 
                     if (dataSource != null)
                         audioPlaybackStop(dataSource);
+
+                    // Released: a later speed change finds no native source.
+                    ds.dataSource = null;
                 }
             }
         }

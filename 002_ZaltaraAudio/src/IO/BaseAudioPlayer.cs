@@ -94,7 +94,7 @@ abstract class BaseAudioPlayer: IAudioPlayer {
 		streamInfo.IsMuted = isMuted;
 		// Clears decoder history so audio from before the mute does not bleed into the first
 		// frames after unmuting.
-		if (isMuted) decoder.ResetState();
+		if (isMuted) lock (decoderLock) decoder.ResetState();
 	}
 
 

@@ -48,6 +48,9 @@ unsafe class EmbeddedAudioPlayer: BaseAudioPlayer {
 
 	public override void PushData(byte[] outputBytes) {
 
+		// Nothing is queued while muted: the playback callback drains nothing then.
+		if (streamInfo.IsMuted) return;
+
 		// Opus decoding
 		lock (decoderLock) {
 			// Each chunk must decode to exactly periodSizeInFrames; outputPcm is reused, so

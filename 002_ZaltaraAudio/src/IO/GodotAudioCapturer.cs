@@ -89,6 +89,7 @@ unsafe class GodotAudioCapturer: BaseAudioCapturer {
 	private void DeferredStop() {
 		asp?.Stop();
 		utilityNode.RemoveChild(asp);
+		asp?.QueueFree();
 		AudioServer.RemoveBus(AudioServer.GetBusIndex(BUS_NAME));
 	}
 

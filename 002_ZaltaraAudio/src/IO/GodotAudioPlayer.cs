@@ -108,10 +108,14 @@ namespace Zaltara.Audio.IO
 
         /// <summary>
         /// Decoding is serialized on decoderLock; every decoded sample is queued, so the queue
-        /// keeps growing if Process stops draining it.
+        /// keeps growing if Process stops draining it. While muted nothing is queued, as Process
+        /// drains nothing then.
         /// </summary>
         public override void PushData(byte[] outputBytes)
         {
+            if (streamInfo.IsMuted)
+                return;
+
             lock (decoderLock)
                 decoder.Decode(outputBytes, outputPcm, periodSizeInFrames, false);
 
@@ -145,9 +149,12 @@ namespace Zaltara.Audio.IO
             {
                 aspw.Stop();
 
-                // Remove AudioStreamPlayer
+                // Remove and free AudioStreamPlayer
                 if (!exposeAudioStreamPlayer)
+                {
                     utilityNode.RemoveChild(aspw.GetNode());
+                    aspw.GetNode().QueueFree();
+                }
             }
             catch (ObjectDisposedException e)
             {
