@@ -88,7 +88,10 @@ namespace Zaltara.Audio.IO
 			{
 				// Resets the decoder so concealment after unmute does not extend audio from before
 				// the mute.
-				decoder.ResetState();
+				lock (decoderLock)
+				{
+					decoder.ResetState();
+				}
 			}
 		}
 

@@ -54,6 +54,12 @@ namespace Zaltara.Audio.IO
 
 		public override void PushData(byte[] outputBytes)
 		{
+			// Nothing is queued while muted: the playback callback drains nothing then.
+			if (streamInfo.IsMuted)
+			{
+				return;
+			}
+
 			lock (decoderLock)
 			{
 				// Always decodes one full chunk per packet into the shared outputPcm, which only

@@ -54,6 +54,8 @@ namespace Zaltara.Audio.IO
         {
             // (1s: overlapping / circular mode)
             micAudioClip = Microphone.Start(deviceName, true, 1, (int)manager.config.SampleRate);
+            // A new clip is read from its start.
+            lastClipPos = 0;
         }
 
         public override void Stop()

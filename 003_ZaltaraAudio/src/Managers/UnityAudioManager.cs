@@ -73,9 +73,12 @@ namespace Zaltara.Audio.Managers
         public override void Destroy()
         {
             // The dispatcher loop and audio callback are unhooked before base teardown destroys
-            // audioProcessing, so neither runs against it afterwards.
+            // audioProcessing, so neither runs against it afterwards. Unhooking under the lock
+            // waits for a callback already feeding the canceler, and one that comes later finds
+            // no capturer and returns.
             umtd?.RemoveFromLoop(WatchCaptureDevices);
-            DestroyMasterAudioOutputCapturer();
+            lock (aecLock)
+                DestroyMasterAudioOutputCapturer();
             base.Destroy();
             aecResampler?.Destroy();
 
@@ -290,6 +293,9 @@ namespace Zaltara.Audio.Managers
 
             lock (aecLock)
             {
+                if (maoc == null)
+                    return;
+
                 // Detect actual output sample rate changes (AudioSettings.outputSampleRate may differ from
                 // what was configured at startup).
                 var rateChanged = aecResampler?.UpdateSampleRateIn(cachedOutputSampleRate) ?? false;

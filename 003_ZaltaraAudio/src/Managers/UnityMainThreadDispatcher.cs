@@ -20,18 +20,18 @@ namespace Zaltara.Audio.Managers
         {
 			// Executes all queued RunOnce() actions
 			lock (runOnceQueue) {
-				// Actions enqueued by a one-shot action while the queue drains run in this same
-				// pass, because the loop rereads Count.
-				while (runOnceQueue.Count > 0) {					
+				// Only the actions queued before this pass run; one that a one-shot action enqueues
+				// runs on the next Update.
+				for (int n = runOnceQueue.Count; n > 0; n--) {
 					runOnceQueue.Dequeue().Invoke();
 				}
 			}
 
 			// Executes the actions in the RunInLoop() queue
 			lock (runLoopList) {
-				// The lock is held while actions run, so an action that calls RunInLoop or
-				// RemoveFromLoop changes the list during enumeration and the foreach throws.
-				foreach (Action action in runLoopList) {
+				// The lock is held while actions run; they run from a copy, so an action that calls
+				// RunInLoop or RemoveFromLoop changes the list for the next frame.
+				foreach (Action action in runLoopList.ToArray()) {
 					action();
 				}
 			}
