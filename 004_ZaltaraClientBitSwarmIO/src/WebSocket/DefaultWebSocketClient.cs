@@ -48,24 +48,24 @@ namespace Zaltara.Client.BitSwarm.IO.WebSocket
 		
 		override public void Connect(string host, int port, int timeoutMillis)
 		{
-			ConnectSocket(host, port, timeoutMillis);
-		}
-		
-		/// <summary>
-		/// Runs as async void, so failures never reach the caller and are reported only through the
-		/// Error event.
-		/// </summary>
-		private async void ConnectSocket(string host, int port, int timeoutMillis)
-		{
+			// Checked here, before the async part, so the exception reaches the caller.
 			if (socketState != SocketState.Disconnected)
 			{
 				throw new InvalidOperationException("Cannot connect now, current state is: " + socketState);
 			}
 			socketState = SocketState.Connecting;
 			
-			// A timeout of zero gives a token that is already cancelled, so the connect fails at
-			// once with the timeout error.
-			using(CancellationTokenSource cts = new CancellationTokenSource(timeoutMillis))
+			ConnectSocket(host, port, timeoutMillis);
+		}
+		
+		/// <summary>
+		/// Runs as async void, so connection failures never reach the caller and are reported only
+		/// through the Error event.
+		/// </summary>
+		private async void ConnectSocket(string host, int port, int timeoutMillis)
+		{
+			// A timeout of zero or less means no timeout.
+			using(CancellationTokenSource cts = new CancellationTokenSource(timeoutMillis > 0 ? timeoutMillis : Timeout.Infinite))
 			{
 				try
 				{
@@ -174,7 +174,15 @@ namespace Zaltara.Client.BitSwarm.IO.WebSocket
 		override public async void Kill()
 		{
 			if (webSocket != null && webSocket.State == WebSocketState.Open) {
-				await webSocket.CloseAsync(WebSocketCloseStatus.NormalClosure, string.Empty, CancellationToken.None);
+				try
+				{
+					await webSocket.CloseAsync(WebSocketCloseStatus.NormalClosure, string.Empty, CancellationToken.None);
+				}
+				catch (Exception err)
+				{
+					// The peer dropped the connection during the close; the read loop reports it.
+					log.Warn("WebSocket close error: {0}", err.Message);
+				}
 			}
 		}
 		
