@@ -171,22 +171,22 @@ internal class FragManager
     {
         var fragList = new List<RDPacket>();
 
-        int capacity = packet.GetDataSize();
+        int dataSize = packet.GetDataSize();
 
         // Only data strictly larger than the MTU may be split.
-        if (capacity <= cfg.mtu)
-            throw new InvalidOperationException("Packet does not need to be fragmented, size < MTU (" + capacity + ")");
+        if (dataSize <= cfg.mtu)
+            throw new InvalidOperationException("Packet does not need to be fragmented, size < MTU (" + dataSize + ")");
 
         // Example: 2500 bytes with MTU 1000 gives quantity 3 and remain 500, so chunks are 1000,
         // 1000, 500. For 3000 bytes, remain is 0 and every chunk is 1000.
-        int quantity = capacity / cfg.mtu;
-        int remain = capacity % cfg.mtu;
+        int quantity = dataSize / cfg.mtu;
+        int remain = dataSize % cfg.mtu;
 
         if (remain > 0) quantity++;
 
         if (quantity > cfg.maxFragments)
         {
-            throw new RDPException("Packet exceeds the max amount of possible fragments: " + cfg.maxFragments + ", packet size: " + capacity + ", MTU:" + cfg.mtu + "");
+            throw new RDPException("Packet exceeds the max amount of possible fragments: " + cfg.maxFragments + ", packet size: " + dataSize + ", MTU:" + cfg.mtu + "");
         }
         else
         {

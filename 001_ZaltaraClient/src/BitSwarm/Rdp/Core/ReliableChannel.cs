@@ -63,16 +63,16 @@ internal class ReliableChannel : BaseReliableChannel
                 return -1;
             }
 
-            var avg = 0L;
+            var sum = 0L;
 
             foreach (var rtt in lastRTTValues)
             {
-                avg += rtt;
+                sum += rtt;
             }
 
             // Integer mean of up to MAX_RTT_AVG_VALUES ACK round trips; -1 when none has been
             // measured.
-            return avg / lastRTTValues.Count;
+            return sum / lastRTTValues.Count;
         }
         finally
         {
@@ -122,11 +122,11 @@ internal class ReliableChannel : BaseReliableChannel
             var seqId = buff.GetInt32();
             // Everything after the seqId up to the buffer capacity is the payload, so the buffer
             // must be exactly the datagram length.
-            var reader = new byte[buff.Capacity() - buff.Position()];
-            buff.Get(reader);
+            var payload = new byte[buff.Capacity() - buff.Position()];
+            buff.Get(payload);
 
             // Put these together in a new packet object
-            var packet = new RDPacket(data.Header, fragHeader, seqId, reader);
+            var packet = new RDPacket(data.Header, fragHeader, seqId, payload);
             packet.SetEndPoint(data.EndPoint);
 
             // Engage ACK
@@ -417,7 +417,7 @@ internal class ReliableChannel : BaseReliableChannel
                     {
                         var fragId = firstPacket.GetFragHeader().GetId();
                         var totFrags = firstPacket.GetFragHeader().GetTotFrags();
-                        var fragStartCreationTime = firstPacket.GetCreationTime();
+                        var newestFragCreationTime = firstPacket.GetCreationTime();
 
 
                         var fragSet = new List<RDPacket>();
@@ -440,16 +440,16 @@ internal class ReliableChannel : BaseReliableChannel
 
                             // Expiry counts from the newest fragment, so a set still receiving
                             // fragments is not purged.
-                            if (nextPacket.GetCreationTime() > fragStartCreationTime)
+                            if (nextPacket.GetCreationTime() > newestFragCreationTime)
                             {
-                                fragStartCreationTime = nextPacket.GetCreationTime();
+                                newestFragCreationTime = nextPacket.GetCreationTime();
                             }
                         }
 
                         // Check expiration of the newest fragment in the set
                         var now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
 
-                        if (now - fragStartCreationTime > transport.GetCfg().packetBufferExpiryTime)
+                        if (now - newestFragCreationTime > transport.GetCfg().packetBufferExpiryTime)
                         {
                             // remove from queue
                             RemoveFromPacketBuffer(fragSet);

@@ -237,7 +237,7 @@ namespace Zaltara.Client.BitSwarm.Rdp.Core
 		private void nackReceived(NAck32Packet packet)
 		{
 			int seqId = packet.getSeqId();
-			int history = packet.getHistoy();
+			int history = packet.getHistory();
 
 			for (int i = NACK_HISTORY_LEN-1; i >= 0; i--)
 			{
@@ -446,13 +446,13 @@ namespace Zaltara.Client.BitSwarm.Rdp.Core
 		private bool DetectAndTriggerPacketLoss(int seqId)
 		{
 			// A positive value means ids between lowestSeqId and seqId never arrived.
-			bool pkEvent	= seqId - lowestSeqId > 0;
+			bool packetLost	= seqId - lowestSeqId > 0;
 			
 			// This is not the packet we were expecting -> LOSS!
-			if (pkEvent)
+			if (packetLost)
                 transport.ReliableErrorHandler("Packet loss");
 			
-			return pkEvent;
+			return packetLost;
 		}
 
 

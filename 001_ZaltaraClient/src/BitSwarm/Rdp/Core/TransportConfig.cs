@@ -96,7 +96,7 @@ namespace Zaltara.Client.BitSwarm.Rdp.Core
                     {
                         // Each step truncates toward zero before adding, in the same way as
                         // UnAcked.ApplyExpBackoff, so both compute the same timeouts.
-                        currRtx = currRtx + (int)(currRtx * (float)cfg.backOffMultiplier);
+                        currRtx = currRtx + (int)(currRtx * cfg.backOffMultiplier);
 
                         if (currRtx > cfg.maxBackoffTime)
                             currRtx = cfg.maxBackoffTime;

@@ -27,18 +27,18 @@ namespace Zaltara.Client.BitSwarm.Rdp.Core
         /// <summary>
         /// creationTime stays fixed, while tStamp moves forward on every retry.
         /// </summary>
-        public UnAcked(RDPacket packet, long tStamp, int rtxTimeout, float backoffMultipler, int maxBackoffMillis)
+        public UnAcked(RDPacket packet, long tStamp, int rtxTimeout, float backoffMultiplier, int maxBackoffMillis)
         {
             creationTime = tStamp;
             this.rtxTimeout = rtxTimeout;
-            this.backoffMultiplier = backoffMultipler;
+            this.backoffMultiplier = backoffMultiplier;
             this.maxBackoffMillis = maxBackoffMillis;
             Interlocked.Exchange(ref this.tStamp, tStamp);
             this.packet = packet;
             this.rtxCount = 0;
         }
 
-        public UnAcked(RDPacket packet, int rtxTimeout, float backoffMultipler, int maxBackoffMillis) : this(packet, DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), rtxTimeout, backoffMultipler, maxBackoffMillis) { }
+        public UnAcked(RDPacket packet, int rtxTimeout, float backoffMultiplier, int maxBackoffMillis) : this(packet, DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), rtxTimeout, backoffMultiplier, maxBackoffMillis) { }
 
         public RDPacket GetPacket()
         {

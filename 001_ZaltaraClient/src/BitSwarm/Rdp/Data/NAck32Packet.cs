@@ -49,7 +49,7 @@ internal class NAck32Packet
         return seqId;
     }
 
-    public int getHistoy()
+    public int getHistory()
     {
         return history;
     }

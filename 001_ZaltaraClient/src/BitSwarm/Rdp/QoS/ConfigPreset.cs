@@ -5,16 +5,16 @@ namespace Zaltara.Client.BitSwarm.Rdp.QoS;
 internal class ConfigPreset : TransportConfig
 {
     /// <summary>
-    /// mrcs sets both the packet buffer size and the unacknowledged buffer size.
+    /// bufferSize sets both the packet buffer size and the unacknowledged buffer size.
     /// </summary>
-    public ConfigPreset(int mra, int rbt, float bom, int pbet, int mrcs, bool disc)
+    public ConfigPreset(int maxRtxAttempts, int rtxBaseTimeout, float backOffMultiplier, int packetBufferExpiryTime, int bufferSize, bool triggerReliableErrors)
     {
-        maxRtxAttempts = mra;
-        rtxBaseTimeout = rbt;
-        backOffMultiplier = bom;
-        packetBufferExpiryTime = pbet;
-        packetBufferSize = unACKBufferSize = mrcs;
-        triggerReliableErrors = disc;
+        this.maxRtxAttempts = maxRtxAttempts;
+        this.rtxBaseTimeout = rtxBaseTimeout;
+        this.backOffMultiplier = backOffMultiplier;
+        this.packetBufferExpiryTime = packetBufferExpiryTime;
+        packetBufferSize = unACKBufferSize = bufferSize;
+        this.triggerReliableErrors = triggerReliableErrors;
         
         // An expiry of 0 means no fixed value, so computeRtxBufferTimeout derives one from the
         // other settings.
