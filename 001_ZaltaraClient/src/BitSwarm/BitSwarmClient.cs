@@ -357,8 +357,7 @@ internal class BitSwarmClient : IBitSwarmClient, IDispatchable
 
     private void OnBBConnect(ApiEvent evt)
     {
-        var evt2 = new BitSwarmEvent(BitSwarmEvent.CONNECT, evt.Params);
-        DispatchEvent(evt2);
+        DispatchEvent(new BitSwarmEvent(BitSwarmEvent.CONNECT, evt.Params));
     }
 
     private void OnBBDisconnect(ApiEvent evt)
@@ -440,14 +439,12 @@ internal class BitSwarmClient : IBitSwarmClient, IDispatchable
         udpClient?.Destroy();
         udpClient = null;
 
-        var evt2 = new BitSwarmEvent(BitSwarmEvent.UDP_DISCONNECT, evt.Params);
-        dispatcher.DispatchEvent(evt2);
+        dispatcher.DispatchEvent(new BitSwarmEvent(BitSwarmEvent.UDP_DISCONNECT, evt.Params));
     }
 
     private void OnCryptoInit(ApiEvent evt)
     {
-        var evt2 = new BitSwarmEvent(BitSwarmEvent.INIT_CRYPTO, evt.Params);
-        dispatcher.DispatchEvent(evt2);
+        dispatcher.DispatchEvent(new BitSwarmEvent(BitSwarmEvent.INIT_CRYPTO, evt.Params));
     }
 
 

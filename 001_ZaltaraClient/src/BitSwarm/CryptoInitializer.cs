@@ -99,8 +99,7 @@ internal class CryptoInitializer : IDispatchable
                 var cryptKey = resObj.GetByteArray(KEY_BINARY_KEYS);
                 var sessTok  = resObj.GetString(KEY_SESSION_TOKEN);
 
-                var key = new CryptoKey(cryptKey!);
-                storage.Key = key;
+                storage.Key = new CryptoKey(cryptKey!);
 
                 var evtArgs = new Dictionary<string, object>
                 {
@@ -130,10 +129,10 @@ internal class CryptoInitializer : IDispatchable
 
     public void Init()
     {
-        var initTask = new CryptoInitRunner(bitSwarm, storage, dispatcher);
+        var initRunner = new CryptoInitRunner(bitSwarm, storage, dispatcher);
         // Fire-and-forget: the result arrives only through the INIT event, possibly on another
         // thread.
-        _ = initTask.RunAsync();
+        _ = initRunner.RunAsync();
     }
 
     public EventDispatcher Dispatcher => dispatcher;

@@ -14,9 +14,9 @@ internal class CryptoKey
         secretKey = new byte[SIZE];
         initVector = new byte[SIZE];
 
-        Array.Copy(combinedBytes, 0, secretKey, 0, 16); // first 16 bytes = secret key
+        Array.Copy(combinedBytes, 0, secretKey, 0, SIZE); // first 16 bytes = secret key
         // Input must be at least 32 bytes or Array.Copy throws; bytes past 32 are ignored.
-        Array.Copy(combinedBytes, 16, initVector, 0, 16); // next block of 16 bytes = IV
+        Array.Copy(combinedBytes, SIZE, initVector, 0, SIZE); // next block of 16 bytes = IV
     }
 
     public byte[] SecretKey => secretKey;

@@ -57,7 +57,7 @@ namespace Zaltara.Client.BitSwarm.IO
 
         public abstract void Connect(String adr, int port);
 
-        public abstract void Connect(String adr, int port, int timeValue);
+        public abstract void Connect(String adr, int port, int timeoutMillis);
 
         public abstract void Disconnect();
 

@@ -9,7 +9,7 @@ namespace Zaltara.Client.BitSwarm.IO
     {
 
         void Connect(string adr, int port);
-        void Connect(string adr, int port, int timeValue);
+        void Connect(string adr, int port, int timeoutMillis);
         bool IsConnected { get; }
         void Disconnect();
         void Disconnect(string reason, string errMessage = null);

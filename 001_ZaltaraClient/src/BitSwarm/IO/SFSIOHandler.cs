@@ -141,11 +141,10 @@ namespace Zaltara.Client.BitSwarm.IO
                     {
                         log.Debug(" (cmp: {0}b / {1}b)", len, bytes.Length);
                     }
-                    int dc = MAX_PACKET_DEBUG_LEN;
 
                     // The dump is skipped once the payload reaches 1024 bytes or more, which keeps
                     // the logs readable.
-                    if (bytes.Length < dc)
+                    if (bytes.Length < MAX_PACKET_DEBUG_LEN)
                     {
                         log.Info("Outgoing, {0}, {1}", request.Transport, ByteUtils.HexDump(binData));
                     }

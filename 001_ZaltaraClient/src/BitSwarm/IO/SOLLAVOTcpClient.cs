@@ -182,10 +182,10 @@ namespace Zaltara.Client.BitSwarm.IO
 					
 					Array.Copy(tmpBuffer, dataBuff, dataBuff.Length);
 					
-					var evtParams = new SocketEvent(SocketEvent.DataReceived);
-					evtParams.Params.Add(EventParam.Data, dataBuff);
+					var evt = new SocketEvent(SocketEvent.DataReceived);
+					evt.Params.Add(EventParam.Data, dataBuff);
 					
-					evtDispatcher.DispatchEvent(evtParams);
+					evtDispatcher.DispatchEvent(evt);
 					
 				} 
 				catch(Exception e)

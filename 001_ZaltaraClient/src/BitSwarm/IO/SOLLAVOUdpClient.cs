@@ -48,7 +48,7 @@ namespace Zaltara.Client.BitSwarm.IO
 		// UDP timeout check
 		long lastUdpPacketTime;
 
-		readonly Zaltara.Client.Core.EventListenerDelegate udpHandEventListener;
+		readonly Zaltara.Client.Core.EventListenerDelegate udpHandshakeListener;
 
 		public SOLLAVOUdpClient (BitSwarmClient bitSwarm) : base(bitSwarm)
 		{
@@ -56,8 +56,8 @@ namespace Zaltara.Client.BitSwarm.IO
 			
 			connectionAttemptCount = 1;
 			
-			udpHandEventListener = OnUdpHandshake;
-			bitSwarm.AddEventListener(SocketEvent.UdpHandshake, udpHandEventListener);
+			udpHandshakeListener = OnUdpHandshake;
+			bitSwarm.AddEventListener(SocketEvent.UdpHandshake, udpHandshakeListener);
 		}
 		
 		/**
@@ -111,8 +111,8 @@ namespace Zaltara.Client.BitSwarm.IO
 				log.Exception(LogLevel.WARN, "I/O Error while initializing UDP", sockEx);
 
 				CloseSocketAndCleanUp();
-				var ie = new BitSwarmEvent(BitSwarmEvent.UDP_CONNECT, new Dictionary<string, object>() { { EventParam.Success, false } });
-				bitSwarm.Dispatcher.DispatchEvent(ie);
+				var evt = new BitSwarmEvent(BitSwarmEvent.UDP_CONNECT, new Dictionary<string, object>() { { EventParam.Success, false } });
+				bitSwarm.Dispatcher.DispatchEvent(evt);
 			}
 		}
 
@@ -129,7 +129,7 @@ namespace Zaltara.Client.BitSwarm.IO
 			
 			if (rdpTx != null) rdpTx.Destroy();
 			
-			bitSwarm.RemoveEventListener(SocketEvent.UdpHandshake, udpHandEventListener);
+			bitSwarm.RemoveEventListener(SocketEvent.UdpHandshake, udpHandshakeListener);
 			
 			RemoveAllEventListeners();
 		}
@@ -182,7 +182,7 @@ namespace Zaltara.Client.BitSwarm.IO
 		void SendInitializationRequest()
 		{
 			// Initialization request through TCP
-			var uir = new UdpInitRequest(bitSwarm.ElneRen.MySelf)
+			var initRequest = new UdpInitRequest(bitSwarm.ElneRen.MySelf)
 			{
 				TargetController = SystemController.CONTROLLER_ID,
 				TransportType = TransportType.UDP
@@ -190,7 +190,7 @@ namespace Zaltara.Client.BitSwarm.IO
 			try
 			{
 				// Let the BitSwarm dispatch the UDP Initialization request
-				bitSwarm.Send(uir.Request);
+				bitSwarm.Send(initRequest.Request);
 				StartTimer();
 			}
 			catch (Exception ex)
@@ -231,8 +231,8 @@ namespace Zaltara.Client.BitSwarm.IO
 
 			rdpTx.Init();
 			
-			var ie = new BitSwarmEvent(BitSwarmEvent.UDP_CONNECT, new Dictionary<string, object>() { { EventParam.Success, true } });
-			bitSwarm.Dispatcher.DispatchEvent(ie);
+			var connectEvt = new BitSwarmEvent(BitSwarmEvent.UDP_CONNECT, new Dictionary<string, object>() { { EventParam.Success, true } });
+			bitSwarm.Dispatcher.DispatchEvent(connectEvt);
 
 			lastUdpPacketTime = DateTimeOffset.Now.ToUnixTimeMilliseconds();
 
@@ -242,7 +242,7 @@ namespace Zaltara.Client.BitSwarm.IO
 		void StartTimer()
 		{
 			lock(syncLock)
-				udpTimeout = new Timer(OnTimeout, null, RESPONSE_TIMEOUT, -1);
+				udpTimeout = new Timer(OnTimeout, null, RESPONSE_TIMEOUT, Timeout.Infinite);
 
 		}
 		
@@ -272,8 +272,8 @@ namespace Zaltara.Client.BitSwarm.IO
 				CloseSocketAndCleanUp();
 				connectionAttemptCount = 0;
 				
-				var ie = new BitSwarmEvent(BitSwarmEvent.UDP_CONNECT, new Dictionary<string, object>() { { EventParam.Success, false } });
-				bitSwarm.Dispatcher.DispatchEvent(ie);
+				var evt = new BitSwarmEvent(BitSwarmEvent.UDP_CONNECT, new Dictionary<string, object>() { { EventParam.Success, false } });
+				bitSwarm.Dispatcher.DispatchEvent(evt);
 			}
 		}
 

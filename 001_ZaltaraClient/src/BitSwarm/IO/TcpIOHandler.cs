@@ -25,7 +25,7 @@ namespace Zaltara.Client.BitSwarm.IO
                 throw new InvalidOperationException("Got empty TCP packet: no readable bytes available!");
             }
 
-            ProcessedPacket pio;
+            ProcessedPacket processedPacket;
 
             var level = ioHandler.BitSwarm.NetDebugLevel;
             if (level == NetDebugLevel.PACKET || level == NetDebugLevel.PROTOCOL)
@@ -50,33 +50,33 @@ namespace Zaltara.Client.BitSwarm.IO
                     // New packet detection
                     if (readState == PacketReadState.WaitNewPacket)
                     {
-                        pio = HandleNewPacket(data);
-                        readState = pio.State;
-                        data = pio.Data;
+                        processedPacket = HandleNewPacket(data);
+                        readState = processedPacket.State;
+                        data = processedPacket.Data;
                     }
 
                     // Read packet size (game server only)
                     if (readState == PacketReadState.WaitDataSize)
                     {
-                        pio = HandleDataSize(data);
-                        readState = pio.State;
-                        data = pio.Data;
+                        processedPacket = HandleDataSize(data);
+                        readState = processedPacket.State;
+                        data = processedPacket.Data;
                     }
 
                     // Read packet size piece by piece
                     if (readState == PacketReadState.WaitDataSizeFragment)
                     {
-                        pio = HandleDataSizeFragment(data);
-                        readState = pio.State;
-                        data = pio.Data;
+                        processedPacket = HandleDataSizeFragment(data);
+                        readState = processedPacket.State;
+                        data = processedPacket.Data;
                     }
 
                     // Read packet data
                     if (readState == PacketReadState.WaitData)
                     {
-                        pio = HandlePacketData(data);
-                        readState = pio.State;
-                        data = pio.Data;
+                        processedPacket = HandlePacketData(data);
+                        readState = processedPacket.State;
+                        data = processedPacket.Data;
                     }
                 }
 
@@ -129,7 +129,7 @@ namespace Zaltara.Client.BitSwarm.IO
 
                 if (data.Length >= ProtocolUtils.INT32_BYTE_SIZE)
                 {
-                    packetLen = (int)ByteBuffer.Wrap(data).GetInt32();
+                    packetLen = ByteBuffer.Wrap(data).GetInt32();
                 }
 
                 packetLenSize = ProtocolUtils.INT32_BYTE_SIZE;
@@ -161,7 +161,7 @@ namespace Zaltara.Client.BitSwarm.IO
             else
             {
                 state = PacketReadState.WaitDataSizeFragment;
-                ByteBuffer buff = new ByteBuffer(4);
+                ByteBuffer buff = new ByteBuffer(ProtocolUtils.INT32_BYTE_SIZE);
                 buff.Put(data);
 
                 pendingPacket.Buffer = buff;
@@ -202,7 +202,7 @@ namespace Zaltara.Client.BitSwarm.IO
                 buffer.Reset();
 
                 int packetLength = pendingPacket.Header.IsBigSized ?
-                    (int)buffer.GetInt32() :
+                    buffer.GetInt32() :
                     (int)buffer.GetUInt16();
                 
                 if (log.IsDebugEnabled)

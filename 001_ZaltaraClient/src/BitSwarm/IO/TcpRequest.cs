@@ -2,7 +2,7 @@ namespace Zaltara.Client.BitSwarm.IO
 {
 	internal class TcpRequest : Request
 	{
-		public TcpRequest(byte id, short cid) : base(id, cid)
+		public TcpRequest(byte cid, short id) : base(cid, id)
 		{
 			Transport = TransportType.TCP;
 		}

@@ -20,7 +20,7 @@ namespace Zaltara.Client.BitSwarm.IO
 
         public void HandleRead(byte[] byteData, TransportType txType)
         {
-            ByteBuffer buffer = (ByteBuffer)ByteBuffer.Wrap(byteData);
+            ByteBuffer buffer = ByteBuffer.Wrap(byteData);
 
             // Decode the packet Header [1 Byte]
             PacketHeader packetHeader = ProtocolUtils.DecodePacketHeader(buffer.Get());
@@ -30,7 +30,7 @@ namespace Zaltara.Client.BitSwarm.IO
             buffer.Get(byteData);
 
             // Rewrap the data
-            buffer = (ByteBuffer)ByteBuffer.Wrap(byteData);
+            buffer = ByteBuffer.Wrap(byteData);
 
             // Log info
             NetDebugLevel debugLevel = ioHandler.BitSwarm.NetDebugLevel;
@@ -49,7 +49,7 @@ namespace Zaltara.Client.BitSwarm.IO
 
             // Handle decryption
             if (packetHeader.IsEncrypted)
-                buffer = (ByteBuffer)ByteBuffer.Wrap(ioHandler.PacketEncrypter.Decrypt(buffer.Array()));
+                buffer = ByteBuffer.Wrap(ioHandler.PacketEncrypter.Decrypt(buffer.Array()));
 
             // Handle decompression
             if (packetHeader.IsCompressed)
@@ -57,7 +57,7 @@ namespace Zaltara.Client.BitSwarm.IO
                 byte[] compBuffer = buffer.Array();
 
                 stopWatch.Start();
-                byte[] deflated = ioHandler.PacketCompressor.Uncompress(compBuffer);
+                byte[] uncompressed = ioHandler.PacketCompressor.Uncompress(compBuffer);
                 stopWatch.Stop();
 
                 if (log.IsDebugEnabled)
@@ -66,13 +66,13 @@ namespace Zaltara.Client.BitSwarm.IO
                     log.Debug(
                             "Original: {0}, Deflated: {1}, Comp. Ratio: {2}%, Time: {3}ms.",
                             buffer.Capacity(),
-                            deflated.Length,
-                            100 - (int)(buffer.Capacity() * 100L) / deflated.Length,
+                            uncompressed.Length,
+                            100 - (int)(buffer.Capacity() * 100L) / uncompressed.Length,
                             stopWatch.Elapsed.TotalMilliseconds);
                 }
 
                 // Create the decompressed buffer
-                buffer = (ByteBuffer)ByteBuffer.Wrap(deflated);
+                buffer = ByteBuffer.Wrap(uncompressed);
             }
 
             // Send data to the Codec

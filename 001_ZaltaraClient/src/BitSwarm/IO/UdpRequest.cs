@@ -8,8 +8,8 @@ namespace Zaltara.Client.BitSwarm.IO
     class UdpRequest : Request
     {
 
-        public UdpRequest(byte id, short cid)
-            : base(id, cid)
+        public UdpRequest(byte cid, short id)
+            : base(cid, id)
         {
             Transport = TransportType.UDP;
         }

@@ -224,14 +224,14 @@ namespace Zaltara.Client.BitSwarm.IO.BBox
                     throw new AggregateException(new HttpRequestException("Invalid BlueBox response: " + response));
 
                 String cmd = resTokens[0];
-                String dataT = resTokens[1];
+                String data = resTokens[1];
 
                 // ------------------------------
                 // Connection established
                 // ------------------------------
                 if (cmd == CMD_CONNECT)
                 {
-                    sessId = dataT;
+                    sessId = data;
                     socketState = SocketState.Connected;
 
                     // This routine never handles a reconnection
@@ -256,8 +256,8 @@ namespace Zaltara.Client.BitSwarm.IO.BBox
                 {
                     ByteBuffer byteData = null;
 
-                    if (dataT != BB_NULL)
-                        byteData = DecodeResponse(dataT);
+                    if (data != BB_NULL)
+                        byteData = DecodeResponse(data);
 
                     PollNext();
 
@@ -402,7 +402,7 @@ namespace Zaltara.Client.BitSwarm.IO.BBox
             else
                 dataStr = Convert.ToBase64String(data.Array());
 
-            return ((sessId ?? BB_NULL) + Convert.ToString(SEP) + cmd + Convert.ToString(SEP) + dataStr);
+            return ((sessId ?? BB_NULL) + SEP + cmd + SEP + dataStr);
         }
 
         private ByteBuffer DecodeResponse(String rawData)
