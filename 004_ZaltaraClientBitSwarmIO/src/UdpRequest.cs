@@ -5,7 +5,7 @@ namespace Zaltara.Client.BitSwarm.IO
 	/// </summary>
 	internal class UdpRequest: Request
 	{
-		public UdpRequest(byte id, short cid) :base((byte) id, cid)
+		public UdpRequest(byte cid, short id) :base(cid, id)
 		{
 			Transport = TransportType.UDP;
 		}

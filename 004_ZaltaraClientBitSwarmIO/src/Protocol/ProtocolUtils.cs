@@ -56,7 +56,7 @@ namespace Zaltara.Client.BitSwarm.IO.Protocol
 				
 			// The result is the controller id, then the action id in two bytes, then the data; 10
 			// bytes of data give 13.
-			ByteBuffer outBuffer = new ByteBuffer(data.Length + 3);
+			ByteBuffer outBuffer = new ByteBuffer(data.Length + CTRL_DATA_BYTE_SIZE);
 			outBuffer.Put(ctrlId);
 			outBuffer.PutInt16(actId);
 			outBuffer.Put(data);
@@ -67,7 +67,7 @@ namespace Zaltara.Client.BitSwarm.IO.Protocol
 		public static byte[] EncodeUserId(byte[] data, int userId) 
 		{
 			// The user id comes first as four bytes; 10 bytes of data give 14.
-			ByteBuffer outBuffer = new ByteBuffer(data.Length + 4);
+			ByteBuffer outBuffer = new ByteBuffer(data.Length + INT32_BYTE_SIZE);
 			outBuffer.PutInt32(userId);
 			outBuffer.Put(data);
 				

@@ -98,17 +98,17 @@ namespace Zaltara.Client.BitSwarm.IO.WebSocket
 					catch (OperationCanceledException)
 					{
 						// Timeout has occurred, convert the error to a simpler eqivalent 60x class
-						throw new SocketException(10060);
+						throw new SocketException((int)SocketError.TimedOut);
 					}
 				
 					// State must be Connected before ReadLoop starts, because the loop exits as
 					// soon as the state is anything else.
 					socketState = SocketState.Connected;
 				
-					SocketEvent optionalEventParam;
+					SocketEvent evt;
 					// Fire Connection event as connection has succeeded
-					optionalEventParam = new SocketEvent(SocketEvent.Connected);
-					evtDispatcher.DispatchEvent(optionalEventParam);
+					evt = new SocketEvent(SocketEvent.Connected);
+					evtDispatcher.DispatchEvent(evt);
 				
 					// Start asynchronous reads
 					ReadLoop();
@@ -247,9 +247,9 @@ namespace Zaltara.Client.BitSwarm.IO.WebSocket
 					byte[] tmpBuff = new byte[result.Count];
 					Array.Copy(readBuff, tmpBuff, tmpBuff.Length);
 
-					var optionalEventParam = new SocketEvent(SocketEvent.DataReceived);
-					optionalEventParam.Params.Add(EventParam.Data, tmpBuff);
-					evtDispatcher.DispatchEvent(optionalEventParam);
+					var evt = new SocketEvent(SocketEvent.DataReceived);
+					evt.Params.Add(EventParam.Data, tmpBuff);
+					evtDispatcher.DispatchEvent(evt);
 				}
 				catch (Exception err)
 				{

@@ -34,7 +34,7 @@ namespace Zaltara.Client.BitSwarm.IO.WebSocket.Platform
 		[DllImport("__Internal", EntryPoint = "SocketError")]
 		private static extern string SocketError(int socketInstance);
 		
-		private int sockeInstanceRef = 0;
+		private int socketInstanceRef = 0;
 		private bool useWSS = false;
 		private string host = "";
 		private int port;
@@ -57,16 +57,16 @@ namespace Zaltara.Client.BitSwarm.IO.WebSocket.Platform
 		{
 			if (socketState == Zaltara.Client.BitSwarm.SocketState.Connecting)
 			{
-				string error = SocketError(sockeInstanceRef);
+				string error = SocketError(socketInstanceRef);
 				if (string.IsNullOrEmpty(error))
 				{
 					// The bridge reports 1 when connected; any other value keeps the state
 					// Connecting until a later poll.
-					if (SocketState(sockeInstanceRef) == 1)
+					if (SocketState(socketInstanceRef) == 1)
 					{
 						socketState = Zaltara.Client.BitSwarm.SocketState.Connected;
-						var optionalEventParam = new SocketEvent(SocketEvent.Connected);
-						evtDispatcher.DispatchEvent(optionalEventParam);
+						var evt = new SocketEvent(SocketEvent.Connected);
+						evtDispatcher.DispatchEvent(evt);
 					}
 				}
 				else
@@ -75,16 +75,16 @@ namespace Zaltara.Client.BitSwarm.IO.WebSocket.Platform
 					log.Warn("Connection to {0}:{1} failed -- Cause: {2}", host, port, error);
 
 					// Signal connection error
-					var error_params = new SocketEvent(SocketEvent.Error);
-					error_params.Params.Add(EventParam.ErrorMessage, error);
-					evtDispatcher.DispatchEvent(error_params);
+					var errorEvt = new SocketEvent(SocketEvent.Error);
+					errorEvt.Params.Add(EventParam.ErrorMessage, error);
+					evtDispatcher.DispatchEvent(errorEvt);
 				}
 			}
 			else if (socketState == Zaltara.Client.BitSwarm.SocketState.Connected)
 			{
                 // Reads happen only while polling; data waits in the bridge until the next
                 // ProcessState call.
-                string error = SocketError(sockeInstanceRef);
+                string error = SocketError(socketInstanceRef);
                 if (string.IsNullOrEmpty(error))
                 {
                     ReadLoop();
@@ -108,7 +108,7 @@ namespace Zaltara.Client.BitSwarm.IO.WebSocket.Platform
 			this.host = host;
 			this.port = port;
 			socketState = Zaltara.Client.BitSwarm.SocketState.Connecting;
-			sockeInstanceRef = SocketCreate(GetServerUri(host, port).ToString());
+			socketInstanceRef = SocketCreate(GetServerUri(host, port).ToString());
 		}
 		
 		/// <summary>
@@ -159,7 +159,7 @@ namespace Zaltara.Client.BitSwarm.IO.WebSocket.Platform
 		{
 			try
 			{
-				SocketClose(sockeInstanceRef);
+				SocketClose(socketInstanceRef);
 			}
 			catch (Exception err)
 			{
@@ -172,7 +172,7 @@ namespace Zaltara.Client.BitSwarm.IO.WebSocket.Platform
 		{
 			try
 			{
-				SocketSend(sockeInstanceRef, data, data.Length, false);
+				SocketSend(socketInstanceRef, data, data.Length, false);
 			}
 			catch(Exception err)
 			{
@@ -206,14 +206,14 @@ namespace Zaltara.Client.BitSwarm.IO.WebSocket.Platform
 			// Keep reading as long as there's some data in the buffer
 			int size = -1;
 			// Drains every queued message in one poll; a length of zero means the queue is empty.
-			while ((size = SocketRecvLength(sockeInstanceRef)) != 0)
+			while ((size = SocketRecvLength(socketInstanceRef)) != 0)
 			{
 				// Array
 				byte[] bytes = new byte[size];
 					
 				// Extract the pointer for the message
 				IntPtr src = Marshal.AllocHGlobal(size);
-				SocketRecv(sockeInstanceRef, src, size);
+				SocketRecv(socketInstanceRef, src, size);
 
 				// Create the array
 				Marshal.Copy(src, bytes, 0, size);
@@ -223,9 +223,9 @@ namespace Zaltara.Client.BitSwarm.IO.WebSocket.Platform
 
 
 				// Dispatch the read event
-				var optionalEventParam = new SocketEvent(SocketEvent.DataReceived);
-				optionalEventParam.Params.Add(EventParam.Data, bytes);
-				evtDispatcher.DispatchEvent(optionalEventParam);
+				var evt = new SocketEvent(SocketEvent.DataReceived);
+				evt.Params.Add(EventParam.Data, bytes);
+				evtDispatcher.DispatchEvent(evt);
 			}
 		}
 
@@ -237,7 +237,7 @@ namespace Zaltara.Client.BitSwarm.IO.WebSocket.Platform
 			try
 			{
 				// Close the web socket
-				SocketClose(sockeInstanceRef);
+				SocketClose(socketInstanceRef);
 			}
 			catch (Exception err)
 			{
