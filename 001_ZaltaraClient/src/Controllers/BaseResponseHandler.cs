@@ -34,10 +34,9 @@ namespace Zaltara.Client.Controllers
         protected void DispatchError(ElneRen sollavo, String eventType, IResponse resp)
         {
             short errorCode = resp.Content.GetShort(BaseRequest.KEY_ERROR_CODE).Value;
-            short key = errorCode;
             // The params fill placeholders in the code's message template to give a readable
             // message.
-            String message = SOLLAVOErrorCodes.GetErrorMessage(key, resp.Content.GetStringArray(BaseRequest.KEY_ERROR_PARAMS).ToArray());
+            String message = SOLLAVOErrorCodes.GetErrorMessage(errorCode, resp.Content.GetStringArray(BaseRequest.KEY_ERROR_PARAMS).ToArray());
 
 
             // Create event

@@ -1,5 +1,6 @@
 using Zaltara.Client.BitSwarm;
 using Zaltara.Client.BitSwarm.IO;
+using Zaltara.Client.Controllers;
 using Zaltara.Client.Entities.Data;
 
 namespace Zaltara.Client.Requests
@@ -124,7 +125,7 @@ namespace Zaltara.Client.Requests
         internal BaseRequest(int id)
         {
             this.sfso = SOLLAVOObject.NewInstance();
-            this.targetController = 0;
+            this.targetController = SystemController.CONTROLLER_ID;
             this.isEncrypted = false;
             this.id = id;
         }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Zaltara.Client.BitSwarm;
+using Zaltara.Client.Controllers;
 using Zaltara.Client.Entities;
 using Zaltara.Client.Entities.Data;
 using Zaltara.Client.Exceptions;
@@ -22,7 +23,7 @@ namespace Zaltara.Client.Requests
 
         public ExtensionRequest(string extCmd, ISFSObject parameters = null, Room room = null, TransportType txType = TransportType.TCP) : base(BaseRequest.CallExtension)
         {
-            targetController = 1;
+            targetController = ExtensionController.CONTROLLER_ID;
             TransportType = txType;
 
             this.extCmd = extCmd;

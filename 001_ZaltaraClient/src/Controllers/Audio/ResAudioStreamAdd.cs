@@ -17,15 +17,15 @@ namespace Zaltara.Client.Controllers.Audio
             if (sollavo.BaseAudioManager != null)
             {
 
-                ISFSArray aii = resObj.GetSOLLAVOArray(StartAudioStreamRequest.KEY_AUDIO_INFO);
+                ISFSArray audioInfo = resObj.GetSOLLAVOArray(StartAudioStreamRequest.KEY_AUDIO_INFO);
 
                 // Fields are read by position: streamer id, ssrc, codec id, channel count, muted
                 // flag.
-                int streamerId = aii.GetInt(0);
-                int ssrc = (int)aii.GetInt(1);
-                int codecId = (int)aii.GetInt(2);
-                int channels = aii.GetByte(3);
-                bool muted = aii.GetBool(4);
+                int streamerId = audioInfo.GetInt(0);
+                int ssrc = audioInfo.GetInt(1);
+                int codecId = audioInfo.GetInt(2);
+                int channels = audioInfo.GetByte(3);
+                bool muted = audioInfo.GetBool(4);
 
                 sollavo.BaseAudioManager.StartPlaybackStream(streamerId, ssrc, codecId, channels, muted);
             }

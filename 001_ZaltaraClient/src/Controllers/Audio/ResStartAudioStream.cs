@@ -41,15 +41,15 @@ namespace Zaltara.Client.Controllers.Audio
                 for (int i = 0; i < aiList.Size(); i++)
                 {
 
-                    ISFSArray aii = aiList.GetSOLLAVOArray(i);
+                    ISFSArray audioInfo = aiList.GetSOLLAVOArray(i);
 
                     // Same positional layout as a single stream-add message: streamer id, ssrc,
                     // codec id, channel count, muted flag.
-                    int streamerId = aii.GetInt(0);
-                    int ssrc = (int)aii.GetInt(1);
-                    int codecId = (int)aii.GetInt(2);
-                    int streamChannels = aii.GetByte(3);
-                    bool streamMuted = aii.GetBool(4);
+                    int streamerId = audioInfo.GetInt(0);
+                    int ssrc = audioInfo.GetInt(1);
+                    int codecId = audioInfo.GetInt(2);
+                    int streamChannels = audioInfo.GetByte(3);
+                    bool streamMuted = audioInfo.GetBool(4);
 
                     sollavo.BaseAudioManager.StartPlaybackStream(streamerId, ssrc, codecId, streamChannels, streamMuted);
                 }

@@ -14,8 +14,8 @@ namespace Zaltara.Client.Controllers.System
         public override void HandleResponse(ElneRen sollavo, IResponse resp)
         {
             // The reason key must be present, or .Value throws.
-            int dr = resp.Content.GetByte(KEY_DISCONN_REASON).Value;
-            sollavo.BitSwarm.Disconnect(ClientDisconnectionReason.GetReason(dr));
+            int reasonId = resp.Content.GetByte(KEY_DISCONN_REASON).Value;
+            sollavo.BitSwarm.Disconnect(ClientDisconnectionReason.GetReason(reasonId));
         }
     }
 }

@@ -19,16 +19,16 @@ namespace Zaltara.Client.Controllers.System
             {
                 var res = resp.Content;
                 // Set room manager
-                BaseRoomManager roomManger = sollavo.BaseRoomManager;
+                BaseRoomManager roomManager = sollavo.BaseRoomManager;
 
                 // Create room instance
                 BaseRoom room = SOLLAVORoom.FromSOLLAVOArray(res.GetSOLLAVOArray(CreateRoomRequest.KEY_ROOM));
                 // Linked to the manager before being stored, so the room can reach it once
                 // listeners get it.
-                room.RoomManager = roomManger;
+                room.RoomManager = roomManager;
 
                 // Save
-                roomManger.AddRoom(room);
+                roomManager.AddRoom(room);
 
                 // Make event
                 IDictionary<string, object> args = new Dictionary<string, object> { { EventParam.Room, room } };

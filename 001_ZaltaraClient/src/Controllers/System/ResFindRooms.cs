@@ -30,7 +30,7 @@ namespace Zaltara.Client.Controllers.System
                 if (existingRoom != null)
                     room.IsJoined = existingRoom.IsJoined;
 
-                rooms.Add((Room)room);
+                rooms.Add(room);
             }
 
             IDictionary<string, object> args = new Dictionary<string, object> { { EventParam.RoomList, rooms } };

@@ -31,7 +31,7 @@ namespace Zaltara.Client.Controllers.System
                 if (user.Id == mySelf.Id)
                     user = (BaseUser)mySelf;
 
-                users.Add((User)user);
+                users.Add(user);
             }
 
             IDictionary<string, object> args = new Dictionary<string, object> { { EventParam.UserList, users } };

@@ -23,7 +23,7 @@ namespace Zaltara.Client.Controllers.System
 			string host = m.GetString(KEY_HOST);
 				
 			// Security token for game server
-			string at = m.GetString(KEY_ACCESS_TOKEN);
+			string accessToken = m.GetString(KEY_ACCESS_TOKEN);
 
 			// Zone name
 			string zoneName = m.GetString(KEY_ZONE_NAME);
@@ -45,7 +45,7 @@ namespace Zaltara.Client.Controllers.System
 			{
 				{ EventParam.ClusterConfigData, clusterCfg},
 				{ EventParam.ClusterUserName, sollavo.MySelf.Name},
-				{ EventParam.ClusterPassword, at}
+				{ EventParam.ClusterPassword, accessToken}
             };
 
 			// No connection is made here; the event only passes the data on, with the current user

@@ -27,7 +27,7 @@ namespace Zaltara.Client.Controllers.System
 				// response always carries.
 				bool isMe = (buddyName == sollavo.MySelf.Name);
 				int onlineState = sfso.GetByte(GoOnlineRequest.KEY_ONLINE).Value;
-				bool flag = onlineState == BuddyOnlineState.ONLINE;
+				bool isOnline = onlineState == BuddyOnlineState.ONLINE;
 				bool ok = true;
 
 				// Update My status
@@ -35,10 +35,10 @@ namespace Zaltara.Client.Controllers.System
 				{
 					// A state change for myself only corrects local state when it differs; the
 					// event is still raised either way.
-					if (sollavo.BaseBuddyManager.MyOnlineState != flag)
+					if (sollavo.BaseBuddyManager.MyOnlineState != isOnline)
 					{
-						log.Warn("Unexpected: MyOnlineState is not in synch with the server; updating to: {0}", flag);
-						sollavo.BaseBuddyManager.MyOnlineState = flag;
+						log.Warn("Unexpected: MyOnlineState is not in synch with the server; updating to: {0}", isOnline);
+						sollavo.BaseBuddyManager.MyOnlineState = isOnline;
 					}
 				}
 				//Update Buddy status
@@ -49,7 +49,7 @@ namespace Zaltara.Client.Controllers.System
 					buddy.Id = sfso.GetInt(GoOnlineRequest.KEY_BUDDY_ID).Value;
 
 					// Set "online" flag
-					BuddyVariable varObj = new SOLLAVOBuddyVariable(ReservedBuddyVariables.BV_ONLINE, flag);
+					BuddyVariable varObj = new SOLLAVOBuddyVariable(ReservedBuddyVariables.BV_ONLINE, isOnline);
 					buddy.SetVariable(varObj);
 
 					// Volatile variables are cleared only when the buddy leaves the server, not on

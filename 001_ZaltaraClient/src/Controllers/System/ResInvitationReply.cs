@@ -20,17 +20,17 @@ namespace Zaltara.Client.Controllers.System
 				ISFSObject sfso = resp.Content;
 
 				// Retrieve "invitee" info
-				User sender;
+				User invitee;
 
 				// The invitee is looked up by id when it is known locally; otherwise its full user
 				// data is sent instead.
 				if (sfso.ContainsKey(InviteUsersRequest.KEY_USER_ID))
 				{
-					sender = sollavo.BaseUserManager.GetUserById(sfso.GetInt(InviteUsersRequest.KEY_USER_ID).Value);
+					invitee = sollavo.BaseUserManager.GetUserById(sfso.GetInt(InviteUsersRequest.KEY_USER_ID).Value);
 				}
 				else
 				{
-					sender = SOLLAVOUser.FromSOLLAVOArray(sfso.GetSOLLAVOArray(InviteUsersRequest.KEY_USER));
+					invitee = SOLLAVOUser.FromSOLLAVOArray(sfso.GetSOLLAVOArray(InviteUsersRequest.KEY_USER));
 				}
 
 				// Get reply ID
@@ -41,7 +41,7 @@ namespace Zaltara.Client.Controllers.System
 
 				// Build event params and dispatch event
 				IDictionary<string, object> evtParams = new Dictionary<string, object>();
-				evtParams[EventParam.Invitee] = sender;
+				evtParams[EventParam.Invitee] = invitee;
 				// The reply byte is cast directly to InvitationReply, so the byte values must
 				// match the enum's values.
 				evtParams[EventParam.Reply] = (InvitationReply)replyId;

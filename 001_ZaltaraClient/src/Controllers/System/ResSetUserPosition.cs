@@ -80,7 +80,7 @@ namespace Zaltara.Client.Controllers.System
                     // get or create a local user from the array
                     BaseUser u = gm.GetOrCreateUser(userData, room);
 
-                    addedUsers.Add((User)u);
+                    addedUsers.Add(u);
                     room.AddUser(u);
 
                     // if an array element contains the user pos within the room, assign it

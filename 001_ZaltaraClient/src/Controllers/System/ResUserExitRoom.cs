@@ -31,7 +31,7 @@ namespace Zaltara.Client.Controllers.System
             {
                 // This stays false for other users and for the client's own exit from a room not
                 // marked joined.
-                bool lastJoinedRoom = false;
+                bool wasLastJoined = false;
 
                 // remove the user from the room
                 room.RemoveUser(user);
@@ -46,12 +46,12 @@ namespace Zaltara.Client.Controllers.System
 
                     // This is read before IsJoined is cleared and LastJoinedRoom is reset, since
                     // both change what the check would return.
-                    lastJoinedRoom = room.Equals(sollavo.LastJoinedRoom);
+                    wasLastJoined = room.Equals(sollavo.LastJoinedRoom);
                     // mark the room as no longer joined
                     room.IsJoined = false;
 
                     // reset the last joined room
-                    if (lastJoinedRoom || sollavo.GetJoinedRooms().Count == 0)
+                    if (wasLastJoined || sollavo.GetJoinedRooms().Count == 0)
                     {
                         sollavo.LastJoinedRoom = null;
                     }
@@ -76,7 +76,7 @@ namespace Zaltara.Client.Controllers.System
                 IDictionary<string, object> evtParams = new Dictionary<string, object>();
                 evtParams[EventParam.User] = user;
                 evtParams[EventParam.Room] = room;
-                evtParams[EventParam.WasLastJoined] = lastJoinedRoom;
+                evtParams[EventParam.WasLastJoined] = wasLastJoined;
 
                 sollavo.DispatchEvent(new SOLLAVOEvent(SOLLAVOEvent.USER_EXIT_ROOM, evtParams));
             }
