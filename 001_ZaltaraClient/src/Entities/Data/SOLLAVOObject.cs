@@ -23,14 +23,12 @@ namespace Zaltara.Client.Entities.Data
         /// </summary>
         public static SOLLAVOObject NewFromBinaryData(ByteBuffer buff)
         {
-            ISFSObject sfso = DefaultSOLLAVODataSerializer.Instance.Binary2Object(buff);
-            return sfso as SOLLAVOObject;
+            return DefaultSOLLAVODataSerializer.Instance.Binary2Object(buff) as SOLLAVOObject;
         }
 
         public static SOLLAVOObject NewFromBinaryData(byte[] bytes)
         {
-            ISFSObject sfso = DefaultSOLLAVODataSerializer.Instance.Binary2Object(bytes);
-            return sfso as SOLLAVOObject;
+            return DefaultSOLLAVODataSerializer.Instance.Binary2Object(bytes) as SOLLAVOObject;
         }
 
         public static SOLLAVOObject NewInstance()
@@ -59,10 +57,9 @@ namespace Zaltara.Client.Entities.Data
             {
                 SOLLAVODataWrapper wr = e.Value;
                 string key = e.Key;
-                int t = wr.Type;
                 // The type label is the enum name in lower case, e.g. SHORT_STRING becomes
                 // "short_string".
-                sb.Append("(" + ((SOLLAVODataType) t).ToString().ToLower() + ") " + key + ": ");
+                sb.Append("(" + ((SOLLAVODataType) wr.Type).ToString().ToLower() + ") " + key + ": ");
                 sb.Append(DefaultObjectDumpFormatter.FormattedValue(wr));
                 sb.Append(DefaultObjectDumpFormatter.TOKEN_DIVIDER);
             }

@@ -287,19 +287,19 @@ namespace Zaltara.Client.Entities.Data
             // Rodrigues' rotation formula
             float cosA = (float)Math.Cos(angle);
             float sinA = (float)Math.Sin(angle);
-            // cosZ is 1 - cos(angle), the weight applied to the component along the axis.
-            float cosZ = 1f - cosA;
-            // crossResult holds the dot product of axis and this vector, its projection on the
+            // oneMinusCos is 1 - cos(angle), the weight applied to the component along the axis.
+            float oneMinusCos = 1f - cosA;
+            // axisDot holds the dot product of axis and this vector, its projection on the
             // axis.
-            float crossResult = axis.Dot(this);
+            float axisDot = axis.Dot(this);
             // This is axis cross v, in that order. Reversing it turns the rotation the other way.
             var crossProdVec = axis.Cross(this);
 
             // For example, (1, 0, 0) about (0, 0, 1) by pi/2: cos is 0, sin is 1, the dot is 0 and
             // the cross is (0, 1, 0), giving about (0, 1, 0).
-            float newX = x * cosA + crossProdVec.x * sinA + axis.x * crossResult * cosZ;
-            float newY = y * cosA + crossProdVec.y * sinA + axis.y * crossResult * cosZ;
-            float newZ = z * cosA + crossProdVec.z * sinA + axis.z * crossResult * cosZ;
+            float newX = x * cosA + crossProdVec.x * sinA + axis.x * axisDot * oneMinusCos;
+            float newY = y * cosA + crossProdVec.y * sinA + axis.y * axisDot * oneMinusCos;
+            float newZ = z * cosA + crossProdVec.z * sinA + axis.z * axisDot * oneMinusCos;
 
             return new SOLLAVOVector3(newX, newY, newZ);
         }

@@ -205,7 +205,7 @@ namespace Zaltara.Client.Entities.Variables
 					break;
 
 				case VariableType.STRING:
-					arr.AddShortString((string)StringValue);
+					arr.AddShortString(StringValue);
 					break;
 
 				case VariableType.OBJECT:
