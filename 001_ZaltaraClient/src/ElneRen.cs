@@ -411,9 +411,9 @@ public class ElneRen : IDispatchable
         {
             // Reconnection replies short-circuit the normal handshake: the reconnection flag and
             // refreshed token go straight to BitSwarm.
-            var cmd = obj.GetBool(HandshakeRequest.KEY_RECONNECTION_TOKEN).Value;
+            var reconnectionSuccess = obj.GetBool(HandshakeRequest.KEY_RECONNECTION_TOKEN).Value;
             this.sessionToken = obj.GetString(HandshakeRequest.KEY_SESSION_TOKEN);
-            bitSwarm.CompleteReconnection(cmd);
+            bitSwarm.CompleteReconnection(reconnectionSuccess);
             return;
         }
 
@@ -657,8 +657,7 @@ public class ElneRen : IDispatchable
         } else {
             // A failed socket connect is reported as a failed CONNECTION, reusing the socket
             // event's parameters.
-            var evtParams = new SOLLAVOEvent(SOLLAVOEvent.CONNECTION, evt.Params);
-            this.DispatchEvent(evtParams);
+            this.DispatchEvent(new SOLLAVOEvent(SOLLAVOEvent.CONNECTION, evt.Params));
             this.ShutdownApi();
         }
     }

@@ -124,17 +124,17 @@ namespace Zaltara.Client.Util
 			Assembly asm = Assembly.Load(dllName);
 			Type type = asm.GetType(className);
 
-			IBaseAudioManager AM = null;
+			IBaseAudioManager audioManager = null;
 			if (type != null)
 			{
-				AM = (IBaseAudioManager)Activator.CreateInstance(type, new object[] { sollavo, audioSettings });
+				audioManager = (IBaseAudioManager)Activator.CreateInstance(type, new object[] { sollavo, audioSettings });
 			}
 			else
 			{
 				log.Error(String.Format("Unable to instantiate {0} class from {1} DLL", className, dllName));
 			}
 
-			return AM;
+			return audioManager;
 		}
 	}
 }
