@@ -3,96 +3,64 @@ using System.Collections.Generic;
 namespace Zaltara.Client.Core
 {
     /// <summary>
-    /// Base class for SOLLAVO API events.
+    /// Defines constants for connection, session, room, message, invitation, MMO and lag events.
     /// </summary>
-    public class ApiEvent
+    public class SOLLAVOEvent : ApiEvent
     {
-        private IDictionary<string, object> parameters;
-        /// <summary>
-        /// When true, the dispatcher calls Release on every IReleasableEventParam value if the
-        /// event reaches no listener. The flag is fixed at construction.
-        /// </summary>
-        private readonly bool hasReleasableParams;
-        protected string type;
-        protected object target;
+        public static readonly string CONNECTION = "connection";
+        public static readonly string CONNECTION_LOST = "connectionLost";
+        public static readonly string CONNECTION_RETRY = "connectionRetry";
+        public static readonly string CONNECTION_RESUME = "connectionResume";
+        public static readonly string UDP_CONNECTION = "udpConnection";
+        public static readonly string UDP_CONNECTION_LOST = "udpConnectionLost";
 
-        internal object Target { get => target; set => target = value; }
-        internal bool HasReleasableParams => hasReleasableParams;
+        public static readonly string LOGIN = "login";
+        public static readonly string LOGIN_ERROR = "loginError";
+        public static readonly string LOGOUT = "logout";
 
-        /// <summary>
-        /// Returns the type of the event.
-        /// </summary>
-        public string Type => type;
+        public static readonly string ROOM_ADD = "roomAdd";
+        public static readonly string ROOM_REMOVE = "roomRemove";
+        public static readonly string ROOM_CREATION_ERROR = "roomCreationError";
+        public static readonly string ROOM_JOIN = "roomJoin";
+        public static readonly string ROOM_JOIN_ERROR = "roomJoinError";
+        public static readonly string USER_ENTER_ROOM = "userEnterRoom";
+        public static readonly string USER_EXIT_ROOM = "userExitRoom";
+        public static readonly string USER_COUNT_CHANGE = "userCountChange";
+        public static readonly string ROOM_NAME_CHANGE = "roomNameChange";
+        public static readonly string ROOM_NAME_CHANGE_ERROR = "roomNameChangeError";
+        public static readonly string ROOM_PASSWORD_STATE_CHANGE = "roomPasswordStateChange";
+        public static readonly string ROOM_PASSWORD_STATE_CHANGE_ERROR = "roomPasswordStateChangeError";
+        public static readonly string ROOM_CAPACITY_CHANGE = "roomCapacityChange";
+        public static readonly string ROOM_CAPACITY_CHANGE_ERROR = "roomCapacityChangeError";
+        public static readonly string ROOM_GROUP_SUBSCRIBE = "roomGroupSubscribe";
+        public static readonly string ROOM_GROUP_SUBSCRIBE_ERROR = "roomGroupSubscribeError";
+        public static readonly string ROOM_GROUP_UNSUBSCRIBE = "roomGroupUnsubscribe";
+        public static readonly string ROOM_GROUP_UNSUBSCRIBE_ERROR = "roomGroupUnsubscribeError";
+        public static readonly string PLAYER_TO_SPECTATOR = "playerToSpectator";
+        public static readonly string PLAYER_TO_SPECTATOR_ERROR = "playerToSpectatorError";
+        public static readonly string SPECTATOR_TO_PLAYER = "spectatorToPlayer";
+        public static readonly string SPECTATOR_TO_PLAYER_ERROR = "spectatorToPlayerError";
+        public static readonly string ROOM_FIND_RESULT = "roomFindResult";
+        public static readonly string USER_FIND_RESULT = "userFindResult";
 
-        public override string ToString()
-        {
-            // Throws if type is null. The count is of whatever dictionary Params currently holds.
-            return $"{GetType().Name}.{type.ToUpper()} ({parameters.Count} params)";
-        }
+        public static readonly string PUBLIC_MESSAGE = "publicMessage";
+        public static readonly string PRIVATE_MESSAGE = "privateMessage";
+        public static readonly string MODERATOR_MESSAGE = "moderatorMessage";
+        public static readonly string ADMIN_MESSAGE = "adminMessage";
+        public static readonly string OBJECT_MESSAGE = "objectMessage";
+        public static readonly string EXTENSION_RESPONSE = "extensionResponse";
+        public static readonly string ROOM_VARIABLES_UPDATE = "roomVariablesUpdate";
+        public static readonly string USER_VARIABLES_UPDATE = "userVariablesUpdate";
 
-        internal ApiEvent Clone()
-        {
-            // The clone shares the same parameter dictionary and gets no Target. Adding or
-            // removing a parameter through one is seen by the other.
-            return new ApiEvent(type, parameters, hasReleasableParams);
-        }
+        public static readonly string INVITATION = "invitation";
+        public static readonly string INVITATION_REPLY = "invitationReply";
+        public static readonly string INVITATION_REPLY_ERROR = "invitationReplyError";
 
-        internal ApiEvent(string type, IDictionary<string, object> parameters = null, bool hasReleasableParams = false)
-        {
-            this.type = type;
-            // Null becomes an empty dictionary, so GetParam and ToString work on events created
-            // without parameters.
-            this.parameters = parameters ?? new Dictionary<string, object>();
-            this.hasReleasableParams = hasReleasableParams;
-        }
+        public static readonly string PROXIMITY_LIST_UPDATE = "proximityListUpdate";
+        public static readonly string MMOITEM_VARIABLES_UPDATE = "mmoItemVariablesUpdate";
 
-        /// <summary>
-        /// Returns a collection of parameters associated with the event.
-        /// </summary>
-        public IDictionary<string, object> Params { get => parameters; internal set => parameters = value; }
+        public static readonly string PING_PONG = "pingPong";
 
-        /// <summary>
-        /// Returns the event parameter with the specified name.
-        /// </summary>
-        /// <param name="name">The name of the parameter to retrieve.</param>
-        /// <returns>The value of the event parameter with the specified name, or null if the parameter does not exist.</returns>
-        public object GetParam(string name)
-        {
-            // A missing name leaves value at its default, so the result is null, the same as for a
-            // parameter stored with a null value.
-            parameters.TryGetValue(name, out object value);
-            return value;
-        }
-    }
-
-    public class ClusterEvent : ApiEvent
-    {
-        public static readonly string CONNECTION_REQUIRED = "connectionRequired";
-        public static readonly string LOAD_BALANCER_ERROR = "loadBalancerError";
-
-        /// <summary>
-        /// Cluster events never carry releasable parameters.
-        /// </summary>
-        internal ClusterEvent(string type, IDictionary<string, object> parameters) : base(type, parameters) { }
-        internal ClusterEvent(string type) : base(type, null) { }
-    }
-
-    /// <summary>
-    /// Defines constants for audio-related events.
-    /// </summary>
-    public class SOLLAVOAudioEvent : ApiEvent
-    {
-        public static readonly string INIT = "init";
-        public static readonly string PERMISSION = "permission";
-        public static readonly string STREAM_START = "streamStart";
-        public static readonly string STREAM_STOP = "streamStop";
-        public static readonly string OUTGOING_FRAME = "outgoingFrame";
-        public static readonly string STREAM_ADD = "streamAdd";
-        public static readonly string STREAM_REMOVE = "streamRemove";
-        public static readonly string TOGGLE_MUTE = "toggleMute";
-        public static readonly string ERROR = "audioError";
-
-        internal SOLLAVOAudioEvent(string type, IDictionary<string, object> parameters, bool hasReleasableParams = false) : base(type, parameters, hasReleasableParams) { }
-        internal SOLLAVOAudioEvent(string type) : base(type) { }
+        internal SOLLAVOEvent(string type, IDictionary<string, object> parameters) : base(type, parameters) { }
     }
 }
