@@ -155,15 +155,15 @@ namespace Zaltara.Audio.Embedded
         // Returns an opaque pointer to audio source
         internal static unsafe AudioDataSource PlaybackStart(int sampleRate, int channels, AudioFormat format, PlaybackCallback callback, void* userData)
         {
-            void* asi = audioPlaybackStart(sampleRate, channels, format, callback, userData);
+            void* dataSource = audioPlaybackStart(sampleRate, channels, format, callback, userData);
 
-            if (asi == null)
+            if (dataSource == null)
             {
                 throw new InvalidOperationException("Could not start audio datasource");
             }
             
 
-            return new AudioDataSource(asi);
+            return new AudioDataSource(dataSource);
         }
 
         // Stops a PCM source

@@ -142,12 +142,12 @@ abstract class BaseAudioCapturer: IAudioCapturer {
 					// Skips the send when Stop arrived during batching, though the batch buffers
 					// were already returned.
 					if (!exit) {
-						var reqUDP = new Request(AudioController.CONTROLLER_ID, BaseRequest.AudioStreamData) {
+						var request = new Request(AudioController.CONTROLLER_ID, BaseRequest.AudioStreamData) {
 							IsRaw = true,
 							Transport = manager.sollavo.IsUdpConnected ? TransportType.UDP : TransportType.TCP,
 							Content = buf.Array()
 						};
-						manager.sollavo.BitSwarm.Send(reqUDP);
+						manager.sollavo.BitSwarm.Send(request);
 					}
 				} // chunksToTransmit.Count >= manager.settings.ChunksPerTransmission
 			} // !streamInfo.IsMuted

@@ -135,18 +135,14 @@ abstract class BaseAudioPlayer: IAudioPlayer {
 	/// state.
 	/// </summary>
 	protected int InterpolateMissingFrames(short[] pcmAudio, int numFrames) {
-		int decodeSamples;
 		lock (decoderLock) {
-			decodeSamples = decoder.Decode(null, pcmAudio, numFrames, false);
+			return decoder.Decode(null, pcmAudio, numFrames, false);
 		}
-		return decodeSamples;
 	}
 
 	protected int InterpolateMissingFrames(float[] pcmAudio, int numFrames) {
-		int decodeSamples;
 		lock (decoderLock) {
-			decodeSamples = decoder.Decode(null, pcmAudio, numFrames, false);
+			return decoder.Decode(null, pcmAudio, numFrames, false);
 		}
-		return decodeSamples;
 	}
 }

@@ -113,24 +113,24 @@ unsafe class EmbeddedAudioPlayer: BaseAudioPlayer {
 						// How many chunks are missing? Compute in whole chunks from the PCM shortfall.
 						int drained = DrainQueue(pcmBufferArray);
 						var missingShorts = pcmBufferArray.Length - drained;
-						int missingChunks = missingShorts / streamInfo.Channels;
+						int missingFrames = missingShorts / streamInfo.Channels;
 						// Opus conceals in whole chunks, so the shortfall is rounded up, e.g. 300
 						// missing frames with 960-frame chunks become 960; only the 300 needed are
 						// copied.
-						if (missingChunks % periodSizeInFrames != 0) {
-							opusFrames = periodSizeInFrames * (missingChunks / periodSizeInFrames + 1);
+						if (missingFrames % periodSizeInFrames != 0) {
+							opusFrames = periodSizeInFrames * (missingFrames / periodSizeInFrames + 1);
 						}
 						else {
-							opusFrames = missingChunks;
+							opusFrames = missingFrames;
 						}
-						if (log.IsDebugEnabled) log.Debug($"Drained: {drained}, Missing: {missingChunks}, Opus Frames: {opusFrames}");
+						if (log.IsDebugEnabled) log.Debug($"Drained: {drained}, Missing: {missingFrames}, Opus Frames: {opusFrames}");
 
 						// Interpolation
 						InterpolateMissingFrames(opusTempBuffer, opusFrames);
 
 						// Copy to the output, adding a buffer
-						Array.Copy(opusTempBuffer, 0, pcmBufferArray, drained, missingChunks * streamInfo.Channels);
-						actualBufferSize = drained + missingChunks * streamInfo.Channels;
+						Array.Copy(opusTempBuffer, 0, pcmBufferArray, drained, missingFrames * streamInfo.Channels);
+						actualBufferSize = drained + missingFrames * streamInfo.Channels;
 
 					}
 					else {

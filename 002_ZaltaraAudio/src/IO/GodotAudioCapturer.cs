@@ -19,7 +19,7 @@ unsafe class GodotAudioCapturer: BaseAudioCapturer {
 	
 	private readonly ILogger log;
 	private readonly Node utilityNode;
-	private AudioEffectCapture aec;
+	private AudioEffectCapture captureEffect;
 	private AudioStreamMicrophone asm;
 	private AudioStreamPlayer asp;
 	private readonly Resampler resampler;
@@ -58,8 +58,8 @@ unsafe class GodotAudioCapturer: BaseAudioCapturer {
 		if (log.IsDebugEnabled) log.Debug($"Audio bus added: {BUS_NAME}");
 
 		// Add audio capture effect to the end of the chain
-		aec = new AudioEffectCapture();
-		AudioServer.AddBusEffect(AudioServer.GetBusIndex(BUS_NAME), aec);
+		captureEffect = new AudioEffectCapture();
+		AudioServer.AddBusEffect(AudioServer.GetBusIndex(BUS_NAME), captureEffect);
 
 		// Microphone input stream
 		asm = new AudioStreamMicrophone();
@@ -118,9 +118,9 @@ unsafe class GodotAudioCapturer: BaseAudioCapturer {
 			// mic is delivered in real time.
 			// See: https://forum.godotengine.org/t/low-level-streamed-microphone-audio-sounds-choppy-robotic/138408
 			// https://github.com/godotengine/godot/issues/102988
-			if (aec != null && aec.CanGetBuffer(bufferSize * 4)) {
-				while (aec.CanGetBuffer(bufferSize * 2)) {
-					aec.GetBuffer(bufferSize);
+			if (captureEffect != null && captureEffect.CanGetBuffer(bufferSize * 4)) {
+				while (captureEffect.CanGetBuffer(bufferSize * 2)) {
+					captureEffect.GetBuffer(bufferSize);
 				}
 				Dsp.audioProcessing.ResetEchoState();
 				if (log.IsDebugEnabled) {
@@ -129,12 +129,12 @@ unsafe class GodotAudioCapturer: BaseAudioCapturer {
 			} 
 
 			// We need more data to proceed
-			if (aec == null || !aec.CanGetBuffer(bufferSize)) {
+			if (captureEffect == null || !captureEffect.CanGetBuffer(bufferSize)) {
 				return (0, []);
 			}
 
 			// **1. Extract from Godot
-			var floats = aec.GetBuffer(bufferSize);
+			var floats = captureEffect.GetBuffer(bufferSize);
 			var outPcmSize = floats.Length * manager.settings.NumChannels;
 			if (outPcm == null || outPcm.Length != outPcmSize) {
 				outPcm = new short[outPcmSize];

@@ -46,7 +46,7 @@ namespace Zaltara.Audio.IO
         // ASP node which will be used
         private AudioStreamPlayerWrapper? aspw;
 
-        // 2023-10-27 HotFix, GDAudioStreamPlayback.can_push_buffer() method not available, using GetFramesAvailable() instead
+        // 2023-10-27 HotFix, AudioStreamGeneratorPlayback.can_push_buffer() method not available, using GetFramesAvailable() instead
         private AudioStreamGeneratorPlayback? asgp;
 
         // Pitch scale for real-time adjustment of local latency
@@ -86,8 +86,7 @@ namespace Zaltara.Audio.IO
                 BufferLength = 1.0f / 10,
             };
 
-            GodotStreamPlayerType type = manager.config.GodotStreamPlayerType;
-            aspw = new(type, asg);
+            aspw = new(manager.config.GodotStreamPlayerType, asg);
 
             // This will add the AudioStreamPlayer to the current scene: this is needed to actually push PCM data thru
             if (!exposeAudioStreamPlayer)
@@ -135,8 +134,7 @@ namespace Zaltara.Audio.IO
             status = PlaybackStatus.STOP;
 
             // Need to defer the call from the player thread since it's interacting with the scene tree
-            var at = Callable.From(DeferredStop);
-            at.CallDeferred();
+            Callable.From(DeferredStop).CallDeferred();
         }
 
         /// <summary>
@@ -190,7 +188,7 @@ namespace Zaltara.Audio.IO
 
             try
             {
-                // 2023-10-27 HotFix, GDAudioStreamPlayback.can_push_buffer() method not available, using GetFramesAvailable() instead
+                // 2023-10-27 HotFix, AudioStreamGeneratorPlayback.can_push_buffer() method not available, using GetFramesAvailable() instead
                 if (asgp == null)
                     asgp = aspw.GetStreamPlayback();
 
@@ -206,7 +204,7 @@ namespace Zaltara.Audio.IO
                 int predFramesToRead = (int)(periodSizeInFrames * lastAppliedPitch);
                 // This is a count of interleaved samples rather than frames, and it is capped by
                 // the space the generator has free.
-                int framesToRead = Math.Min(predFramesToRead, framesAvailable) * StreamInfo.Channels;
+                int samplesToRead = Math.Min(predFramesToRead, framesAvailable) * StreamInfo.Channels;
 
                 int itemsInQueue = pcmQueue.Count;
 
@@ -214,7 +212,7 @@ namespace Zaltara.Audio.IO
 
                 // Starts as silence, so whatever is not filled below plays as silence, including
                 // everything while muted.
-                float[] playbackBuffer = new float[framesToRead];
+                float[] playbackBuffer = new float[samplesToRead];
 
                 int opusFrames = 0;
 
@@ -227,7 +225,7 @@ namespace Zaltara.Audio.IO
                         // Now, because we're pitch shifting (LatencyMax -> push less data, LatencyMin -> push more data), we can miss a few samples but
                         //  we still have a full pcmQueue, thus missing 'reading' from pcmFromDecoder will... jam up our pcmQueue.
                         // We need to use predFramesToRead to agree on how many items we need stay in the queue!
-                        if (itemsInQueue < framesToRead)
+                        if (itemsInQueue < samplesToRead)
                         {
                             if (useOpusInterpolation)
                             {
