@@ -109,7 +109,7 @@ namespace Zaltara.Audio.IO
 			int samples = (int) framesToRead * StreamInfo.Channels;
 
 			int queueSizeBeforeExec = pcmQueue.Count;
-			bool doUpdatePitch = manager.config.UseOpusInterpolation;
+			bool interpolateEnabled = manager.config.UseOpusInterpolation;
 
 			if (status == PlaybackStatus.STOP)
 			{
@@ -130,7 +130,7 @@ namespace Zaltara.Audio.IO
 
 					if (queueSizeBeforeExec < samples)
 					{
-						if (doUpdatePitch)
+						if (interpolateEnabled)
 						{
 							// Not enough queued samples: interpolate the missing ones with Opus
 							int samplesDrained = DrainQueue(buffer);

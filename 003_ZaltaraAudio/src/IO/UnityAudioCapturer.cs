@@ -13,7 +13,7 @@ namespace Zaltara.Audio.IO
     {
         private readonly ILogger log;
 
-        private readonly UnityMainThreadDispatcher umtd;
+        private readonly UnityMainThreadDispatcher mainThreadDispatcher;
         private string deviceName;
 
         private AudioClip micAudioClip;
@@ -24,11 +24,11 @@ namespace Zaltara.Audio.IO
 
         private DspAudioManager Dsp => (DspAudioManager) manager;
 
-        public UnityAudioCapturer(BaseAudioManager manager, Room room, string deviceName, bool isMuted, UnityMainThreadDispatcher umtd) : base(manager, room, isMuted)
+        public UnityAudioCapturer(BaseAudioManager manager, Room room, string deviceName, bool isMuted, UnityMainThreadDispatcher mainThreadDispatcher) : base(manager, room, isMuted)
         {
             log = ServiceProvider.GetLogger(GetType());
             this.deviceName = deviceName;
-            this.umtd = umtd;
+            this.mainThreadDispatcher = mainThreadDispatcher;
         }
 
         /// <summary>
@@ -44,10 +44,10 @@ namespace Zaltara.Audio.IO
 
         public override void Start()
         {
-            umtd.RunOnce(DeferredStart);
+            mainThreadDispatcher.RunOnce(DeferredStart);
 
 			// This will run continuously until the AudioCapturer is closed (when disconnected)
-			umtd.RunInLoop(DeferredReadMicData);
+			mainThreadDispatcher.RunInLoop(DeferredReadMicData);
 		}
 
         private void DeferredStart()
@@ -61,8 +61,8 @@ namespace Zaltara.Audio.IO
         public override void Stop()
         {
             base.Stop();
-            umtd.RemoveFromLoop(DeferredReadMicData);
-            umtd.RunOnce(DeferredStop);
+            mainThreadDispatcher.RemoveFromLoop(DeferredReadMicData);
+            mainThreadDispatcher.RunOnce(DeferredStop);
         }
         
         private void DeferredStop()

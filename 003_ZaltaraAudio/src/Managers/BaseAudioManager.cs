@@ -178,10 +178,8 @@ namespace Zaltara.Audio.Managers
 
                 plr.Start();
 
-                var sinfo = plr.StreamInfo;
-
                 if (log.IsDebugEnabled)
-                    log.Debug("Incoming audio stream initialized: {0}", sinfo.User);
+                    log.Debug("Incoming audio stream initialized: {0}", plr.StreamInfo.User);
             }
             else
             {

@@ -63,11 +63,10 @@ namespace Zaltara.Audio.Managers
             // Initialized lazily; reallocated only when the size changes
             if (tempAecBuffer == null || tempAecBuffer.Length != size)
                 tempAecBuffer = new short[size];
-            var tempBufferPtr = tempAecBuffer;
 
             var bufPtr = (short*) pInput;
 
-            fixed (short* p = tempBufferPtr)
+            fixed (short* p = tempAecBuffer)
             {
                 for (var i = 0; i + aecStep <= size; i += aecStep)
                 {

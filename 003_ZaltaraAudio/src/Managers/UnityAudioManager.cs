@@ -25,8 +25,8 @@ namespace Zaltara.Audio.Managers
 
         private readonly ILogger log;
         private GameObject utilityGameObj;
-        private UnityMainThreadDispatcher umtd;
-        private string currenCaptureDeviceName;
+        private UnityMainThreadDispatcher mainThreadDispatcher;
+        private string currentCaptureDeviceName;
 
         // Hot-plug device detection state
         private const float DEVICE_SCAN_INTERVAL = 1.0f;
@@ -40,7 +40,7 @@ namespace Zaltara.Audio.Managers
 
         // Send-stream AEC state
         private volatile int cachedOutputSampleRate; // Refreshed via AudioConfigurationChanged; read from audio thread
-        private MasterAudioOutputCapturer maoc;
+        private MasterAudioOutputCapturer masterOutputCapturer;
 
         /// <summary>
         /// Created only when DSP is enabled; null otherwise. It starts with input rate equal to
@@ -76,7 +76,7 @@ namespace Zaltara.Audio.Managers
             // audioProcessing, so neither runs against it afterwards. Unhooking under the lock
             // waits for a callback already feeding the canceler, and one that comes later finds
             // no capturer and returns.
-            umtd?.RemoveFromLoop(WatchCaptureDevices);
+            mainThreadDispatcher?.RemoveFromLoop(WatchCaptureDevices);
             lock (aecLock)
                 DestroyMasterAudioOutputCapturer();
             base.Destroy();
@@ -99,7 +99,7 @@ namespace Zaltara.Audio.Managers
                     var deviceName = devicesNames[i];
                     // The first microphone is reported as the default. Ids are list positions, so
                     // they shift when devices come and go.
-                    captureDevices.Add(new AudioDevice(i, deviceName, i == 0, deviceName == currenCaptureDeviceName));
+                    captureDevices.Add(new AudioDevice(i, deviceName, i == 0, deviceName == currentCaptureDeviceName));
                 }
 
                 var playbackDevices = new List<AudioDevice>()
@@ -118,19 +118,19 @@ namespace Zaltara.Audio.Managers
                 InitCaptureDeviceName();
 
                 // If no microphone is attached, the name stays null and the index is -1.
-                var currentDeviceIndex = System.Array.IndexOf(Microphone.devices, currenCaptureDeviceName);
-                return new AudioDevice(currentDeviceIndex, currenCaptureDeviceName, currentDeviceIndex == 0, true);
+                var currentDeviceIndex = System.Array.IndexOf(Microphone.devices, currentCaptureDeviceName);
+                return new AudioDevice(currentDeviceIndex, currentCaptureDeviceName, currentDeviceIndex == 0, true);
             }
             set
             {
                 // Names that aren't currently attached are ignored.
-                if (value.Name != currenCaptureDeviceName && System.Array.IndexOf(Microphone.devices, value.Name) > -1)
+                if (value.Name != currentCaptureDeviceName && System.Array.IndexOf(Microphone.devices, value.Name) > -1)
                 {
                     captureDevicePinned = true;
-                    currenCaptureDeviceName = value.Name;
+                    currentCaptureDeviceName = value.Name;
 
                     if (capturer != null)
-                        ((UnityAudioCapturer) capturer).SetInputDevice(currenCaptureDeviceName);
+                        ((UnityAudioCapturer) capturer).SetInputDevice(currentCaptureDeviceName);
                 }
             }
         }
@@ -145,13 +145,13 @@ namespace Zaltara.Audio.Managers
 
         public override void SetSceneObject(object obj)
         {
-            // Anything that isn't a GameObject is ignored. Without one, utilityGameObj and umtd
+            // Anything that isn't a GameObject is ignored. Without one, utilityGameObj and mainThreadDispatcher
             // stay null and device watching never starts.
             if (obj is GameObject gobj)
             {
                 utilityGameObj = gobj;
-                umtd = utilityGameObj.GetComponent<UnityMainThreadDispatcher>() ?? utilityGameObj.AddComponent<UnityMainThreadDispatcher>();
-                umtd.RunInLoop(WatchCaptureDevices);
+                mainThreadDispatcher = utilityGameObj.GetComponent<UnityMainThreadDispatcher>() ?? utilityGameObj.AddComponent<UnityMainThreadDispatcher>();
+                mainThreadDispatcher.RunInLoop(WatchCaptureDevices);
 
                 if (config.EnableDSP)
                     InitMasterAudioOutputCapturer();
@@ -162,12 +162,12 @@ namespace Zaltara.Audio.Managers
 
         internal override IAudioCapturer CreateCapturer(Room room, bool isMuted)
         {
-            return new UnityAudioCapturer(this, room, currenCaptureDeviceName, isMuted, umtd);
+            return new UnityAudioCapturer(this, room, currentCaptureDeviceName, isMuted, mainThreadDispatcher);
         }
 
         internal override IAudioPlayer CreatePlayer(Room room, User user, int sampleRate, int channels, bool isMuted)
         {
-            return new UnityAudioPlayer(this, room, user, sampleRate, channels, isMuted, utilityGameObj, umtd);
+            return new UnityAudioPlayer(this, room, user, sampleRate, channels, isMuted, utilityGameObj, mainThreadDispatcher);
         }
 
         public override bool IsSceneObjectSet() => utilityGameObj != null;
@@ -179,9 +179,9 @@ namespace Zaltara.Audio.Managers
         private void InitCaptureDeviceName()
         {
             var devices = Microphone.devices;
-            if (devices.Length > 0 && (currenCaptureDeviceName == null || Array.IndexOf(devices, currenCaptureDeviceName) < 0))
+            if (devices.Length > 0 && (currentCaptureDeviceName == null || Array.IndexOf(devices, currentCaptureDeviceName) < 0))
             {
-                currenCaptureDeviceName = devices[0];
+                currentCaptureDeviceName = devices[0];
             }
         }
 
@@ -228,17 +228,17 @@ namespace Zaltara.Audio.Managers
             else
             {
                 // Pinned — keep the pinned device as long as it's still attached
-                if (Array.IndexOf(currentList, currenCaptureDeviceName) >= 0) return;
+                if (Array.IndexOf(currentList, currentCaptureDeviceName) >= 0) return;
                 target = currentList[0];
             }
 
-            if (target == currenCaptureDeviceName) return;
+            if (target == currentCaptureDeviceName) return;
 
             if (log.IsDebugEnabled)
                 log.Info("Capture device change detected; switching '{0}' -> '{1}'",
-                    currenCaptureDeviceName ?? "(none)", target);
+                    currentCaptureDeviceName ?? "(none)", target);
 
-            currenCaptureDeviceName = target;
+            currentCaptureDeviceName = target;
             if (capturer != null)
                 ((UnityAudioCapturer) capturer).SetInputDevice(target);
         }
@@ -266,16 +266,16 @@ namespace Zaltara.Audio.Managers
             cachedOutputSampleRate = AudioSettings.outputSampleRate;
             AudioSettings.OnAudioConfigurationChanged += OnUnityAudioConfigChanged;
 
-            maoc = listener.gameObject.GetComponent<MasterAudioOutputCapturer>()
+            masterOutputCapturer = listener.gameObject.GetComponent<MasterAudioOutputCapturer>()
                 ?? listener.gameObject.AddComponent<MasterAudioOutputCapturer>();
-            maoc.SetCallback(FeedEchoCanceler);
+            masterOutputCapturer.SetCallback(FeedEchoCanceler);
         }
 
         private void DestroyMasterAudioOutputCapturer()
         {
             AudioSettings.OnAudioConfigurationChanged -= OnUnityAudioConfigChanged;
-            maoc?.SetCallback(null);
-            maoc = null;
+            masterOutputCapturer?.SetCallback(null);
+            masterOutputCapturer = null;
         }
 
         // Refreshes the cached output sample rate read by the audio thread.
@@ -293,7 +293,7 @@ namespace Zaltara.Audio.Managers
 
             lock (aecLock)
             {
-                if (maoc == null)
+                if (masterOutputCapturer == null)
                     return;
 
                 // Detect actual output sample rate changes (AudioSettings.outputSampleRate may differ from

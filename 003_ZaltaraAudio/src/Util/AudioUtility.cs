@@ -31,7 +31,7 @@ namespace Zaltara.Audio.Util
         /// </summary>
         public static double MeasureMonoLevel<T>(IList<T> samples, LevelMode mode)
         {
-            double rms = 0;
+            double sumOfSquares = 0;
             double absPeak = 0;
             foreach (T t in samples)
             {
@@ -40,12 +40,12 @@ namespace Zaltara.Audio.Util
                 if (typeof(T) == typeof(short))
                     value /= 32767;
 
-                rms += value * value;
+                sumOfSquares += value * value;
                 if (Math.Abs(value) > absPeak)
                     absPeak = Math.Abs(value);
             }
 
-            var level = Math.Sqrt(rms / samples.Count);
+            var level = Math.Sqrt(sumOfSquares / samples.Count);
 
             return 20 * Math.Log10(mode == LevelMode.PEAK ? absPeak : level);
         }
