@@ -2,7 +2,7 @@
  * Stand-in for the maker's native audio device/DSP library "AudioEngine".
  * It is a null device, not a real one: capture sends a test tone, playback pulls every
  * source and discards the frames. Echo cancellation is a copy; the resampler is linear.
- * Only the entry points the managed side imports (002_ZaltaraAudio/src/Embedded) are here.
+ * Only the entry points the managed side imports (ZaltaraAudio/src/Embedded) are here.
  *
  * Build: see build.sh (gcc -shared -fPIC -O2 -pthread ... -o libAudioEngine.so).
  */
