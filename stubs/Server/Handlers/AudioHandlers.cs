@@ -34,7 +34,7 @@ namespace Zaltara.Server
         }
 
         /// <summary>
-        /// The settings the add-on reads (003 Util/AudioSettings.cs): 20 ms Opus chunks, two per
+        /// The settings the add-on reads (Util/AudioSettings.cs): 20 ms Opus chunks, two per
         /// packet; "oat"/"ost" are member names of Concentus' OpusApplication/OpusSignal; the delay
         /// thresholds (ms) and the playback speed-up (%) used above the upper one.
         /// </summary>
