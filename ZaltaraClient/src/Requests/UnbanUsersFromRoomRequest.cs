@@ -8,7 +8,7 @@ namespace Zaltara.Client.Requests
 	 * This request is used to unban one or more users from a room. <br />
 	 * Users can be unbanned one room at a time.
 	 * 
-	 * @see SOLLAVO.Requests.BanUserFromRoomRequest
+	 * @see Zaltara.Client.Requests.BanUsersFromRoomRequest
 	 */
     public sealed class UnbanUsersFromRoomRequest : BaseRequest
     {

@@ -30,7 +30,7 @@ namespace Zaltara.Client.Controllers.System
 				SOLLAVOGlobalUserManager userMan = (SOLLAVOGlobalUserManager)sollavo.BaseUserManager;
 
 				// Retrieve Room data and create a SOLLAVORoom object
-				// After that we set the missing references to the baseMan and roomMan 
+				// After that we set the missing references to the userMan and roomMan 
 				// respectively and add it to the managers
 				ISFSArray roomArr = sfso.GetSOLLAVOArray(JoinRoomRequest.KEY_ROOM);
 				ISFSArray uDataArr = sfso.GetSOLLAVOArray(JoinRoomRequest.KEY_USER_LIST);

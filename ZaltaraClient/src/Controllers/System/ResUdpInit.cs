@@ -31,7 +31,7 @@ namespace Zaltara.Client.Controllers.System
             evtParams[SysParam.UdpKeepAlive] = resObj.GetBool(UdpInitRequest.KEY_UDP_KEEPALIVE);
 
 
-            // Forward params to BitSwartmEngine
+            // Forward params to BitSwarm
             SocketEvent evt = new SocketEvent(SocketEvent.UdpHandshake, evtParams);
             // This goes to the BitSwarm dispatcher, not to the ElneRen event listeners.
             sollavo.BitSwarm.Dispatcher.DispatchEvent(evt);

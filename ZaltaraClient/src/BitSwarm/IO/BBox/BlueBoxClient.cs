@@ -66,7 +66,7 @@ namespace Zaltara.Client.BitSwarm.IO.BBox
             socketState = SocketState.Disconnected;
         }
 
-        #region IDispatcheable interface
+        #region IDispatchable interface
 
         public bool IsConnecting { get { return socketState == SocketState.Connecting; } }
         public bool IsConnected { get { return socketState == SocketState.Connected; } }
