@@ -29,7 +29,7 @@ namespace Zaltara.Client.BitSwarm.IO
 			
 			Protocol.PacketHeader header = Protocol.ProtocolUtils.DecodePacketHeader(headerByte);
 			
-			// Allocate array for SOLLAVOOjects data
+			// Allocate array for SOLLAVOObjects data
 			byteData = new byte[tmpDataBuffer.Remaining()];
 			tmpDataBuffer.Get(byteData);
 			// Rewrapping starts the buffer at position zero over the payload only, which Decrypt
