@@ -203,7 +203,7 @@ namespace Zaltara.Client.BitSwarm.IO
 
                 int packetLength = pendingPacket.Header.IsBigSized ?
                     buffer.GetInt32() :
-                    (int)buffer.GetUInt16();
+                    buffer.GetUInt16();
                 
                 if (log.IsDebugEnabled)
                     log.Debug("DataSize found: {0}", packetLength);

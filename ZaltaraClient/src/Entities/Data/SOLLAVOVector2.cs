@@ -68,7 +68,7 @@ namespace Zaltara.Client.Entities.Data
         /// Returns the angle of the vector in radians.
         /// The calculation assumes that the vector is 2-dimensional, i.e. (x, y).
         /// </summary>
-        public float Angle => (float)Math.Atan2((double)y, (double)x);
+        public float Angle => (float)Math.Atan2(y, x);
 
         /// <summary>
         /// Represents the "horizontal" aspect of this vector, calculated as X/Y.
