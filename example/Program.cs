@@ -60,5 +60,5 @@ client.Connect(new ConfigData { Host = host, Port = port, Zone = zone });
 if (!done.Wait(TimeSpan.FromSeconds(15)))
     Console.WriteLine("Timed out waiting for the server.");
 
-client.Disconnect();
+if (client.IsConnected) client.Disconnect();
 Thread.Sleep(500);
